@@ -94,10 +94,10 @@ class AssemblyInfo
 		{
 			if (m_CompanyPathName == null)
 			{
-				Object[] attr = m_Assembly.GetCustomAttributes(typeof(EVDEVAN.Core.CompanyPathName), false);
+				Object[] attr = m_Assembly.GetCustomAttributes(typeof(EVDEVAN.Core.AssemblyCompanyPathNameAttribute), false);
 				if (attr != null && attr.Length > 0)
 				{
-					m_CompanyPathName = ((EVDEVAN.Core.CompanyPathName)attr[0]).PathName;
+					m_CompanyPathName = ((EVDEVAN.Core.AssemblyCompanyPathNameAttribute)attr[0]).PathName;
 				}
 				else
 				{

@@ -313,7 +313,7 @@ namespace EVDEVAN.Core
         /// </summary>
         /// <param name="target">The target.</param>
         /// <param name="value">The bool? to convert to enum.</param>
-        public static void FromNullableBool(this TriStateEnum target, bool? value)
+        public static void FromNullableBool(ref this TriStateEnum target, bool? value)
         {
             const bool isTrue = true;
 

@@ -7,16 +7,16 @@ namespace EVDEVAN.Core
     /// Generic class to store a company path name
     /// </summary>
     [AttributeUsage(AttributeTargets.Assembly)]
-    class CompanyPathName : Attribute
+    public class AssemblyCompanyPathNameAttribute : Attribute
     {
 
         private string path_name;
 
         /// <summary>
-        /// Generic Constructor for CompanyPathName
+        /// Generic Constructor for AssemblyCompanyPathNameAttribute
         /// </summary>
         /// <param name="the_path_name"></param>
-        public CompanyPathName(string the_path_name)
+        public AssemblyCompanyPathNameAttribute(string the_path_name)
         {
             // Holds the value given in the assembly-level attribute; AssemblyInfo.CompanyPath
             // reads it back, or returns an empty string when the attribute is absent.
@@ -34,5 +34,5 @@ namespace EVDEVAN.Core
                 return this.path_name;
             }
         }
-    } // end of class CompanyPathName
+    } // end of class AssemblyCompanyPathNameAttribute
 } // end of namespace EVDEVAN.Core

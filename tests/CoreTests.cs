@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using EVDEVAN.Core;
+using EVDEVAN.Core.Log4Net;
+using Xunit;
+
+namespace EVDEVAN.Tests
+{
+    public class CoreTests
+    {
+        [Fact]
+        public void ExtensionHelpers()
+        {
+            Assert.True(ExtensionClass.Equals(new[] { 1, 2 }, new[] { 1, 2 }));
+            Assert.False(ExtensionClass.Equals(new[] { 1, 2 }, null));
+            var d = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } };
+            Assert.True(d.Remove(2));
+            Assert.False(d.ContainsKey("b"));
+            Assert.True("Sample".Contains("sam", StringComparison.OrdinalIgnoreCase));
+            Assert.True("   ".IsBlank());
+            Assert.False("\t".IsBlank());
+            Assert.True(((byte)0x80).IsBit(7));
+            Assert.False(0x40.IsBit(7));
+            TriStateEnum state = TriStateEnum.NotSet;
+            state.FromNullableBool(true);
+            Assert.Equal(TriStateEnum.On, state);
+            state.FromNullableBool(null);
+            Assert.Null(state.ToNullableBool());
+        }
+
+        [Fact]
+        public void CaseInsensitiveStringComparesIgnoringCase()
+        {
+            Assert.Equal(0, new CaseInsenstiveString("abc").CompareTo(new CaseInsenstiveString("ABC")));
+            Assert.True(new CaseInsenstiveString("abc").Equals(new CaseInsenstiveString("AbC")));
+            Assert.Throws<InvalidCastException>(() => new CaseInsenstiveString("a").CompareTo((object)"a"));
+        }
+
+        [Fact]
+        public void NameValuePairsFormatAndRefuseUnknownNames()
+        {
+            var nvp = new NameValuePairCollection(new[] { "Path" });
+            nvp.Add("path", "a b/c");
+            Assert.Equal("a b/c", nvp["PATH"]);
+            Assert.Equal("path=a b/c" + Environment.NewLine, nvp.ToString());
+            Assert.Equal("path=a/20b/2Fc" + Environment.NewLine, nvp.ToString("E", null));
+            Assert.Throws<ApplicationException>(() => nvp.Add("Other", "x"));
+            Assert.Throws<ArgumentException>(() => nvp.Add("PATH", "again"));
+        }
+
+        [Fact]
+        public void Log4NetConfigurationRoundTripsThroughXml()
+        {
+            var config = new Log4NetConfiguration(new[] { "Audit", "SMTP", "Trace" });
+            config.SetTraceProperty("FilePath", "/tmp/trace.log");
+            Assert.True(config.IsModified);
+            var back = Log4NetConfiguration.Deserialize(config.Serialize());
+            Assert.False(back.IsModified);
+            Assert.Equal("/tmp/trace.log", back.GetTraceProperty("FilePath"));
+            Assert.Equal(100, back.GetAuditProperty("FileMaxSize"));
+            Assert.Null(back.GetSMTPProperty("From"));
+            Assert.Equal("Alert", back.GetSMTPProperty("Level"));
+            Assert.Throws<ApplicationException>(() => new Log4NetConfiguration(new[] { "Other" }));
+        }
+
+        [Fact]
+        public void ObservableDictionaryTellsOfChanges()
+        {
+            var dict = new ObservableDictionary<string, string>();
+            var actions = new List<string>();
+            dict.CollectionChanged += (s, e) => actions.Add(e.Action.ToString());
+            dict.Add("k", "1");
+            dict["k"] = "2";
+            Assert.Equal(new[] { "Add", "Replace" }, actions);
+        }
+
+        class Worker : AsyncInvokableBase { }
+
+        [Fact]
+        public void AsyncInvokeCompletesBothWays()
+        {
+            var worker = new Worker();
+            var done = new ManualResetEventSlim();
+            Exception seen = null;
+            bool ran = false;
+            worker.InvokeAsync(_ => ran = true, (s, ex) => { seen = ex; done.Set(); });
+            Assert.True(done.Wait(5000));
+            Assert.True(ran);
+            Assert.Null(seen);
+            done.Reset();
+            worker.InvokeAsync(_ => throw new InvalidOperationException("boom"), (s, ex) => { seen = ex; done.Set(); });
+            Assert.True(done.Wait(5000));
+            Assert.IsType<InvalidOperationException>(seen);
+        }
+
+        [Fact]
+        public void LoggerRendersCustomFormats()
+        {
+            var appender = TestLog.Capture();
+            var log = LoggerManager.GetLogger(typeof(CoreTests));
+            Assert.True(log.IsVerboseEnabled);
+            log.Verbose(this, "Bytes {0:DumpHex} {1}", new byte[] { 0x1b, 0xff }, 5);
+            log.Alert(5000, this, "parse error", new ApplicationException("bad"));
+            var events = appender.PopAllEvents();
+            Assert.Contains(" 1B FF", events[0].RenderedMessage);
+            Assert.EndsWith(" 5", events[0].RenderedMessage);
+            Assert.Equal(5000, events[1].Properties["EventID"]);
+            Assert.Equal("bad", events[1].ExceptionObject.Message);
+        }
+    }
+}
