@@ -55,9 +55,7 @@ namespace JALLALIO.NetLoader {
 				}
 
 				System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo(
-					"\"" +
-						guil_application_code_directory + "\\" + guil_download_config_root.ProcessStartModule +
-					"\"",
+					guil_application_code_directory + "\\" + guil_download_config_root.ProcessStartModule,
 					strParameters
 				);
 
@@ -305,7 +303,7 @@ namespace JALLALIO.NetLoader {
 
 			//determine the application url
 			if(System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed) {
-				if(guil_config_root.ApplicationInformation[i].UrlType.ItemElementName ==
+				if(guil_config_root.ApplicationInformation[i].UrlType.ItemElementName !=
 					Configuration.ItemChoiceType.Relative) {
 					tb_ApplicationUri.Text =
 						guil_config_root.ApplicationInformation[i].UrlType.Item;
@@ -409,7 +407,9 @@ namespace JALLALIO.NetLoader {
 					//-preprocess the input taking the root element 
 					//XML header
 					while(insrdr.Peek() != '<') {
-						insrdr.Read();
+						if(insrdr.Read() == -1) {
+							throw new InvalidDataException("The page holds no XML");
+						}
 					}
 					outs = new StreamWriter(fi_ini.Create());
 					while(!buf.StartsWith("<ConfigRoot")) {

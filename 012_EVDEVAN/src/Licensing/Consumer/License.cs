@@ -2,7 +2,6 @@ using System;
 using System.Security;
 using System.Security.Permissions;
 using System.Threading;
-using EVDEVAN.Licensing.Exceptions;
 using p = EVDEVAN.Core.Log4Net;
 using System.Xml;
 using System.Xml.Serialization;
