@@ -14,6 +14,7 @@ namespace EVDEVAN.Tests
     {
         // No key ships, so each test signs with a key pair made here.
         static readonly RSACryptoServiceProvider Key = new RSACryptoServiceProvider(1024);
+        public static readonly string PublicKey = Key.ToXmlString(false);
 
         public static byte[] Sign(string blob)
         {
