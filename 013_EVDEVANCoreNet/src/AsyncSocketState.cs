@@ -86,6 +86,7 @@ namespace EVDEVAN.Core.Net
 		/// </summary>
 		public void Accept()
 		{
+			socket_container.NetSocket.BeginAccept(new AsyncCallback(CBAccept), this) ;
 		}
 
 		/// <summary>

@@ -148,6 +148,10 @@ namespace EVDEVAN.Core.Net
 			if( as_secure_engine != null )
 			{
 				InputAction = ASInputActionType.ASIAEngine ;
+				as_secure_engine.ChannelSetupStep += OnChannelSetupStep ;
+				as_secure_engine.EngineStateChange += OnEngineStateChange ;
+				as_secure_engine.TextDecrypted += OnTextDecrypted ;
+				as_secure_engine.TextEncrypted += OnTextEncrypted ;
 			}
 
 		}
