@@ -224,10 +224,10 @@ namespace EVDEVAN.Core.Forms.Validation
                     #region Container
                     else if(IWillExtend(CHILD))
                     {
-                        // A nested container that fails still yields true here, and the scan of
+                        // A nested container that fails makes this one fail, and the scan of
                         // later children stops.
                         if(!ValidateContainedControl(CHILD, target_validation))
-                            return WASOK;
+                            return false;
                     }//if control is a container
                     #endregion
 
@@ -262,9 +262,10 @@ namespace EVDEVAN.Core.Forms.Validation
                     #endregion
                 }//for each control
 
-                // Reached only when no member was checked. Any checkbox or option button in the
-                // container then means failure; a container with none passes.
-                if (numOfAtLeast > 0)//if there any of the Checkedtype
+                // Reached only when no member was checked. With CheckAtLeastOne on, any checkbox
+                // or option button in the container then means failure; a container with none
+                // passes.
+                if (vp.CheckAtLeastOne && numOfAtLeast > 0)//if there any of the Checkedtype
                 {
                     // Shown on the container itself, not on individual boxes.
                     ErrorProvider.SetError(vp.Target,"At least one of the member checkboxes must be checked");
