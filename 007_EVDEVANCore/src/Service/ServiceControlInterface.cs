@@ -11,53 +11,6 @@ namespace EVDEVAN.Core.Service
     using EVDEVAN.Licensing.Consumer;
 
     /// <summary>
-    /// Status result for asynchronous service operations
-    /// </summary>
-    public class ServiceControlInterfaceOperationResult
-    {
-        /// <summary>
-        /// Holds the identity of an asynchronous operation, which is set when the operation starts;
-        /// the outcome fields are filled in by the completion callback before the event is raised.
-        /// </summary>
-        public ServiceControlInterfaceOperationResult(string operationName, ConfigurationType configurationType, string configurationName)
-        {
-            OperationName = operationName;
-            ConfigurationType = configurationType;
-            ConfigurationName = configurationName;
-        }
-
-        /// <summary>
-        /// Gets the result of the operation.
-        /// </summary>
-        public Exception Exception { get; set; }
-
-        /// <summary>
-        /// Gets the configuration name.
-        /// </summary>
-        public string ConfigurationName { get; private set; }
-
-        /// <summary>
-        /// Gets the type of configuration being processed.
-        /// </summary>
-        public ConfigurationType ConfigurationType { get; private set; }
-
-        /// <summary>
-        /// Gets the name of the operation completed.
-        /// </summary>
-        public string OperationName { get; private set; }
-
-        /// <summary>
-        /// Gets or sets the returned configuration if the operation was a confguration retrieval.
-        /// </summary>
-        public string ReturnedConfiguration { get; set; }
-
-        /// <summary>
-        /// Gets or sets the returned configuration if the operation was a confguration name retrieval.
-        /// </summary>
-        public string ReturnedConfigurationName { get; set; }
-    }
-
-    /// <summary>
     /// Client wrapper around the service control contract. Most operations run on the thread pool,
     /// retry up to three reconnects after lost connections, and report through the matching
     /// completed event; the license export and import calls run synchronously on the caller's
@@ -438,10 +391,8 @@ namespace EVDEVAN.Core.Service
                 {
                     try
                     {
-                        // This calls the service's ActivateConfiguration with the given flags; the
-                        // operation name passed to the completion event is "DeleteConfiguration",
-                        // and the result is reported through DeleteConfigurationCompleted.
-                        Channel.ActivateConfiguration(configurationType, configurationName, activateNow, activateAtRestart);
+                        // The result is reported through DeleteConfigurationCompleted.
+                        Channel.DeleteConfiguration(configurationType, configurationName);
                         break;
                     }
                     catch (FaultException<EVDEVAN.Core.WCF.WCFFault> fex)

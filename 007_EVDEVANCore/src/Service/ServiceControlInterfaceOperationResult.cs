@@ -2,7 +2,6 @@ using System;
 using System.ServiceProcess;
 using System.Windows.Forms;
 
-using EVDEVAN.ServiceControlContract;
 
 namespace EVDEVAN.Core.Service
 {

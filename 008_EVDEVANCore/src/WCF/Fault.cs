@@ -125,10 +125,12 @@ namespace EVDEVAN.Core.WCF
         /// <summary>
         /// Rebuilds the exception chain recursively, one level per InnerException. For example, a
         /// detail with one inner detail yields an outer exception wrapping an inner one. The chosen
-        /// type must have a (string) or (string, Exception) constructor, or Activator throws.
+        /// type must have a (string) or (string, Exception) constructor, public or not (WCFException's
+        /// are internal), or Activator throws.
         /// </summary>
         Exception Reconstitute(ExceptionDetail exd)
         {
+            const System.Reflection.BindingFlags AnyConstructor = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
             // ExceptionDetail.Type has no assembly name, so only types in the calling assembly or
             // mscorlib resolve. Anything else falls back to WCFException or Exception.
             Type newExceptionType = Type.GetType(exd.Type);
@@ -141,9 +143,9 @@ namespace EVDEVAN.Core.WCF
             }
             if (exd.InnerException == null)
             {
-                return (Exception)Activator.CreateInstance(newExceptionType, new object[] { exd.Message });
+                return (Exception)Activator.CreateInstance(newExceptionType, AnyConstructor, null, new object[] { exd.Message }, null);
             }
-            return (Exception)Activator.CreateInstance(newExceptionType, new object[] { exd.Message, Reconstitute(exd.InnerException) });
+            return (Exception)Activator.CreateInstance(newExceptionType, AnyConstructor, null, new object[] { exd.Message, Reconstitute(exd.InnerException) }, null);
         }
 
         public WCFException Reconstitute()

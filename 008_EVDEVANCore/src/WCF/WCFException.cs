@@ -1,4 +1,3 @@
-using EVDEVAN.Core.Utilities.Linq;
 using System;
 
 namespace EVDEVAN.Core.WCF

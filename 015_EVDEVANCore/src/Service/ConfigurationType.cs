@@ -12,6 +12,10 @@ namespace EVDEVAN.Core.Service
 		/// Equals Service | log4Net, so a caller can pass both flags in one value.
 		/// </summary>
 		log4NetAndService = 3,
-		Application = 4
+		Application = 4,
+		/// <summary>
+		/// For operations that concern no configuration, such as a setting update.
+		/// </summary>
+		Unknown = 0x80
 	}
 }

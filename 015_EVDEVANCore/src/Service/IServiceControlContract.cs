@@ -38,10 +38,8 @@ namespace EVDEVAN.Core.Service
         [FaultContract(typeof(WCFFault))]
         string RetrieveConfiguration(ConfigurationType configurationType, string configurationName);
 		
-        /// <summary>
-        /// Has no OperationContract, so WCF leaves it out of the service contract and remote
-        /// clients cannot call it.
-        /// </summary>
+        [OperationContract]
+        [FaultContract(typeof(WCFFault))]
         string RetrieveConfigurationName( ConfigurationType configurationType, ConfigurationUse configurationUse );
 		
         [OperationContract]
