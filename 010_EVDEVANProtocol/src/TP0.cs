@@ -1,9 +1,6 @@
 using System;
 using System.Security.Cryptography;
-using EVDEVAN.Core.Extensions;
 using EVDEVAN.Core.Queue;
-using EVDEVAN.Net;
-using EVDEVAN.Protocol.TP0Exceptions;
 
 namespace EVDEVAN.Protocol
 {

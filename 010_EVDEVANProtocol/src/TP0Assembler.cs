@@ -135,7 +135,7 @@ namespace EVDEVAN.Protocol
 		/// </summary>
 		public virtual void BuildDc()
 		{
-			BuildOSICommon(TP0.OSICmd.Dr);
+			BuildOSICommon(TP0.OSICmd.Dc);
 			// A disconnect frame carries only the command byte and the two zero references, so its
 			// header length is the fixed value 5.
 			osi_header_len = 5;

@@ -30,7 +30,7 @@ namespace EVDEVAN.Protocol.Listeners
 
         static protected EvdevanLogger LogTrace = LoggerManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private ListenerState ListenerState { get { return ls_listener.CurrentState; } }
+        private ListenerBase.ListenerState ListenerState { get { return ls_listener.CurrentState; } }
 
         internal Socket Socket { get { return ls_socket; } }
 
@@ -186,8 +186,8 @@ namespace EVDEVAN.Protocol.Listeners
             // Call the next accept
             try
             {
-                // The pending accept has finished, yet the count was not lowered; BeginAccept
-                // raises it again, so it climbs by one on every connection accepted.
+                // The pending accept has finished; BeginAccept raises the count again.
+                Interlocked.Decrement(ref ls_queued_accept_count);
                 BeginAccept();    
             }
             catch (ObjectDisposedException)

@@ -86,8 +86,7 @@ namespace EVDEVAN.Protocol.UTS
 							string	callers_guid
 						   )
 		{
-			// The GUID passed in here is dropped and null is sent in its place.
-			BuildCr(the_session_config, the_station_name, null, null);
+			BuildCr(the_session_config, the_station_name, callers_guid, null);
 		}
 		public void BuildCr(IDTPXSessionConfiguration the_session_config, 
 							string the_station_name)

@@ -3,7 +3,7 @@ using System.Linq;
 using EVDEVAN.Core.Queue;
 using EVDEVAN.Core.Net;
 using EVDEVAN.Core.Log4Net;
-using EVDEVAN.Core.Net.NetEnums;
+using static EVDEVAN.Core.Net.NetEnums;
 
 namespace EVDEVAN.Protocol.UTS
 {

@@ -10,6 +10,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         /// </summary>
         public enum AuxStatus_Type
         {
+            IC_UTS_DVC_OK              = 0x00,
             IC_UTS_DVC_READY           = 0x10,
             IC_UTS_DVC_BUSY            = 0x11,
             IC_UTS_DVC_ERROR           = 0x12,
@@ -24,6 +25,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         public enum DZP_IM_Type
         {
             DZP_IM_dd      = 0x00,
+            DZP_IM_nze     = DZP_IM_dd,
             DZP_IM_msg1    = 0x01,
             DZP_IM_msg2    = 0x02,
             DZP_IM_record  = 0x04
@@ -32,6 +34,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         public enum DZP_PM_Type
         {
             DZP_PM_ddm1    = 0x00,
+            DZP_PM_ddm     = DZP_PM_ddm1,
             DZP_PM_ddm2    = 0x01,
             DZP_PM_msg2    = 0x03,
             DZP_PM_scroll  = 0x05,

@@ -14,6 +14,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 		public enum Int1Status_Type
 		{
 			I1S_Ok = 0,
+			I1S_OK = I1S_Ok,
 			I1S_SplitApdu,
 			I1S_ProtoError,
 			I1S_Syntax,
@@ -873,9 +874,8 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 						this.CurrentCol = (byte) (c - 0x20);
 					}
 
-					// Padding bytes 0x00 and 0x80 after the address are skipped. When the input is
-					// exhausted, a 0x80 left in c repeats the loop without reading anything
-					// further.
+					// Padding bytes 0x00 and 0x80 after the address are skipped, until the input is
+					// exhausted.
 					while (true)
 					{
 						if (InputBytesToProcess > 0)
@@ -885,7 +885,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 								continue;
 							}
 						}
-						if (c != 0x80)
+						if (c != 0x80 || InputBytesToProcess == 0)
 						{
 							break;
 						}

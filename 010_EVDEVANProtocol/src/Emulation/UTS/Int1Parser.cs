@@ -185,6 +185,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
                         LogTrace.Trace(this, "Exited - Left/RML: {0}/{1}", deque.QueueBytesToProcess, remaining_message_length);
                         return null;
                     case 130:
+                        GetHIC();
                         break;
                     default:
                         if ((hic & U1Codes.UTSHIC_ZP_MSK) == U1Codes.UTSHIC_ZP)
@@ -193,6 +194,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
                         }
                         else
                         {
+                            GetHIC();
                             Int1Status = Int1.Int1Status_Type.I1S_Syntax;
                         }
                         break;
@@ -606,12 +608,12 @@ namespace EVDEVAN.Protocol.Emulation.UTS
                         row = Get8() + CurrentRow;
                         if (row > device_length)
                         {
-                            row = -device_length;
+                            row -= device_length;
                         }
                         col = Get8() + CurrentCol;
                         if (col > device_width)
                         {
-                            col = -device_width;
+                            col -= device_width;
                         }
                         CurrentRow = (byte)row;
                         CurrentCol = (byte)col;

@@ -8,6 +8,15 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         /// Start-of-entry byte, also sent as 30 in scroll and page output.
         /// </summary>
         public const byte SOE = (byte) 30;
+        public const byte UTS_rs = SOE;
+        public const byte UTS_esc = EVDEVANMisc.ESC;
+        public const byte UTS_sp = EVDEVANMisc.BLANK;
+        public const byte UTS_cr = 0x0D;
+        public const byte UTS_em = 0x19;
+        public const byte UTS_us = 0x1F;
+        public const byte UTSHIC_DI = U1Codes.HIC_DI;
+        public const byte UTSHIC_DID = U1Codes.HIC_DID;
+        public const byte UTSHIC_ZONE = U1Codes.HIC_ZONE;
 
         public static readonly byte[] UTS_del_line = new[] {EVDEVANMisc.ESC, EVDEVANMisc.CHAR_k};
         public static readonly byte[] UTS_ers_dsp = new[] { EVDEVANMisc.ESC, EVDEVANMisc.CHAR_M };
