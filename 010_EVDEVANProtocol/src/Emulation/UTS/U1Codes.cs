@@ -3,8 +3,8 @@ namespace EVDEVAN.Protocol.Emulation.UTS
     /// <summary>
     /// The INT-1 host codes under the names Int1Parser reads them by. Where Int1 holds the same
     /// code under another name the value is Int1's. Names with no counterpart in Int1: the
-    /// display, device assign/unassign and load-end commands take the Int1 command of the same
-    /// role (OUT, ASGC, FREE, IARE); NUL, XON and XOFF their ASCII values; the cursor commands
+    /// display, data-transfer, device assign/unassign and load-end commands take the Int1 command
+    /// of the same role (OUT, INP, ASGC, FREE, IARE); NUL, XON and XOFF their ASCII values; the cursor commands
     /// (POS, XYI, CLEARDISP, CLEAROWN) Int1's POS codes and the scans the free codes beside
     /// them; ERSANDEOL Int1's CL (clear line); the rest unused codes of the command range, so
     /// that no two codes in one of the parser's switches are equal. UTSHIC_ZP_LEN_MSK is the
@@ -17,7 +17,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         public const byte HIC_XOFF = 0x13;
 
         public const byte HIC_CMPLT = Int1.HIC_END;
-        public const byte HIC_DATA_XFER = Int1.HIC_ECI;
+        public const byte HIC_DATA_XFER = Int1.HIC_INP;
         public const byte HIC_OFF = Int1.HIC_READP;
         public const byte HIC_ON = Int1.HIC_WRTP;
         public const byte HIC_RESET = Int1.HIC_RESET;
