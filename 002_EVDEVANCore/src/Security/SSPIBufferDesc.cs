@@ -291,7 +291,7 @@ namespace EVDEVAN.Core.Security
 		{
 			// When no buffer exists yet at this index, one of count bytes with type 2 is created
 			// first.
-			if (this.get_Buffer(index) == null)
+			if (this.get_Buffer(index) == IntPtr.Zero)
 			{
 				Unmanaged.Native.BDAddBuffer(actual, index, count, 2, 0, 0);
 			}

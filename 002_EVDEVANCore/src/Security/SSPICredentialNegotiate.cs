@@ -32,6 +32,19 @@ namespace EVDEVAN.Core.Security
 		/// </summary>
 		private unsafe _SEC_WINNT_AUTH_IDENTITY_EXW *sspin_cred_data;
 
+		/// <summary>
+		/// A Negotiate (Kerberos/NTLM) credential; its identity block starts empty (the caller's own
+		/// logon) and the Alt* properties fill it.
+		/// </summary>
+		public unsafe SSPICredentialNegotiate(long steeringNumber, bool isClient)
+			: base("Negotiate", steeringNumber, isClient, ISecureEngineCredentialValidationExceptions.None)
+		{
+			sspin_cred_data = (_SEC_WINNT_AUTH_IDENTITY_EXW*)Native.MemAlloc((uint)sizeof(_SEC_WINNT_AUTH_IDENTITY_EXW));
+			sspin_cred_data->Version = 0x200; // SEC_WINNT_AUTH_IDENTITY_VERSION
+			sspin_cred_data->Length = (uint)sizeof(_SEC_WINNT_AUTH_IDENTITY_EXW);
+			sspin_cred_data->Flags = (uint)IdentityFlags.Identity_UNICODE;
+		}
+
 		private void OnDispose()
 		{
 			LogTrace.Info(this);

@@ -17,6 +17,20 @@ namespace EVDEVAN.Core.Security
 		private unsafe _CERT_CONTEXT **cred_cert_context;
 		private unsafe _SCHANNEL_CRED *cred_data;
 
+		/// <summary>
+		/// An SChannel (TLS) credential offering certificate (may be null for a client).
+		/// </summary>
+		public unsafe SSPICredentialSChannel(long steeringNumber, bool isClient, _CERT_CONTEXT* certificate, ISecureEngineCredentialValidationExceptions validationByPasses)
+			: base("Microsoft Unified Security Protocol Provider", steeringNumber, isClient, validationByPasses)
+		{
+			cred_cert_context = (_CERT_CONTEXT**)Native.MemAlloc((uint)sizeof(_CERT_CONTEXT*));
+			*cred_cert_context = certificate;
+			cred_data = (_SCHANNEL_CRED*)Native.MemAlloc((uint)sizeof(_SCHANNEL_CRED));
+			cred_data->dwVersion = 4; // SCHANNEL_CRED_VERSION
+			cred_data->cCreds = certificate == null ? 0u : 1u;
+			cred_data->paCred = cred_cert_context;
+		}
+
 		private void OnDispose()
 		{
 			LogTrace.Info(this);

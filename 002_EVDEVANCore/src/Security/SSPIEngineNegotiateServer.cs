@@ -35,7 +35,7 @@ namespace EVDEVAN.Core.Security
 		}
 
 		public unsafe SSPIEngineNegotiateServer(long the_steering_number, _SecHandle* cred_handle, string the_target_name, ISecureSecurityType accepted, ISecureSecurityType required)
-		   : base(the_steering_number, cred_handle, true, accepted, required)
+		   : base(the_steering_number, cred_handle, false, accepted, required)
 		{
 			bool initialized = false;
 			try
