@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Xml.Serialization;
-using Evdevan.Core.Helpers;
 using EVDEVAN.Core.Log4Net;
 
 namespace EVDEVAN.Core.WPF
@@ -276,7 +275,7 @@ namespace EVDEVAN.Core.WPF
 
             // Get the configuration file from the executable.
             System.Configuration.Configuration config =
-                ConfigurationManager.OpenExeConfiguration(
+                System.Configuration.ConfigurationManager.OpenExeConfiguration(
                 ConfigurationUserLevel.None);
             return LoadFromApplicationConfig(config);
         }
@@ -297,7 +296,7 @@ namespace EVDEVAN.Core.WPF
                 ConfigurationConfigurator.Deserialize(
                 configurationSection.SectionInformation.GetRawXml()
                 .Replace("<ConfigurationConfigurator>",
-                    "<ConfigurationConfigurator xmlns=\"http://www.jallalio.example/EVDEVAN/Core/WPF\">")
+                    "<ConfigurationConfigurator xmlns=\"http://tempuri.org/ConfigurationConfigurator.xsd\">")
                 );
         }
 

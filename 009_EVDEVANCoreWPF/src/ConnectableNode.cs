@@ -686,7 +686,7 @@ namespace EVDEVAN.Core.WPF
 			cn_last_copied_node.Duplicate();
 			if (cn_cutting_node)
 			{
-				DeleteCommandExecuted(cn_last_copied_node, e);
+				cn_last_copied_node.DeleteCommandExecuted(cn_last_copied_node, e);
 			}
 			e.Handled = true;
 		}

@@ -22,12 +22,12 @@ namespace EVDEVAN.Win32.Api
 
         public enum StartType : uint
         {
-            SERVICE_BOOT_START = 0,
-            SERVICE_SYSTEM_START = 1,
-            SERVICE_AUTO_START = 2,
-            SERVICE_DEMAND_START = 3,
-            SERVICE_DISABLED = 4,
-            SERVICE_NO_CHANGE = 0xFFFFFFFF
+            BootStart = 0,
+            SystemStart = 1,
+            AutoStart = 2,
+            DemandStart = 3,
+            Disabled = 4,
+            NoChange = 0xFFFFFFFF
         }
 
         public enum ErrorControl : uint

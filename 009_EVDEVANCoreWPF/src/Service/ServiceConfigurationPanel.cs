@@ -8,7 +8,6 @@ namespace EVDEVAN.Core.WPF.Service {
     using System.Windows.Input;
     using System.Windows.Controls;
     using EVDEVAN.Core.Service;
-    using Log4Net = EVDEVAN.Core.Log4Net.Logger;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 

@@ -390,7 +390,7 @@ namespace EVDEVAN.Core.Net
             if((nae_is_modified != false) && (NullableBool.IsFalse(DialogResult) == true))
             {
                 // Declining the prompt cancels the close and keeps the window open.
-                e.Cancel = !MessageBoxes.DiscardChanges.Show(this);
+                e.Cancel = !EVDEVAN.Core.WPF.MessageBoxes.DiscardChanges.Show(this);
             }
         }
 
