@@ -110,6 +110,25 @@ namespace EVDEVAN.Tests
         }
 
         [Fact]
+        public void ZoneParametersAreWrittenAndReadBackAndDeviceStatusReported()
+        {
+            var station = new UtsStation();
+            // WRTP: display zone parameter 9 (input action) set to 0x10
+            station.FromHost(0x8A, 0x22, 0x09, 0x10, 0x82, 0x90);
+            Assert.Equal(0x10, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
+            Assert.Equal(0, station.Output.QueueBytesToProcess);
+
+            // READP of the same parameter: the host gets it back
+            station.FromHost(0x89, 0x21, 0x09, 0x82, 0x90);
+            string reply = BitConverter.ToString(DtpxSession.Bytes(station.Output));
+            Assert.Contains("-22-09-10-82-90", reply);
+
+            // a busy device, reported from the station itself: status class, media error, the device
+            ((IInt1Station)station).Assembler.ProcessAuxStatus(DeviceDefs.AuxStatus_Type.IC_UTS_DVC_BUSY, true);
+            Assert.EndsWith("-34-40-08-03-01-95-90", BitConverter.ToString(station.SentToHost()));
+        }
+
+        [Fact]
         public void TerminalInputBecomesInt1()
         {
             var station = new UtsStation();
