@@ -80,7 +80,7 @@ namespace EVDEVAN.Tests
             frame[2] = (byte)(frame.Length >> 8);
             frame[3] = (byte)frame.Length;
             Input.EnQueue(new QSBuffer(frame));
-            parser.Parse();
+            Assert.True(Task.Run(() => parser.Parse()).Wait(5000), "the parse never ended");
         }
 
         public byte[] SentToHost()
@@ -113,10 +113,15 @@ namespace EVDEVAN.Tests
         public void ZoneParametersAreWrittenAndReadBackAndDeviceStatusReported()
         {
             var station = new UtsStation();
-            // WRTP: display zone parameter 9 (input action) set to 0x10
+            // WRTP: display zone parameter 9 (input action) set to 0x08
+            station.FromHost(0x8A, 0x22, 0x09, 0x08, 0x82, 0x90);
+            Assert.Equal(0x08, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
+            Assert.Equal(0, station.Output.QueueBytesToProcess);
+
+            // an unknown code in one message does not stop the next one from being obeyed
+            station.FromHost(0x99, 0x82, 0x90);
             station.FromHost(0x8A, 0x22, 0x09, 0x10, 0x82, 0x90);
             Assert.Equal(0x10, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
-            Assert.Equal(0, station.Output.QueueBytesToProcess);
 
             // READP of the same parameter: the host gets it back
             station.FromHost(0x89, 0x21, 0x09, 0x82, 0x90);

@@ -97,8 +97,12 @@ namespace EVDEVAN.Tests
             client.SendTo(host);
             Assert.Equal(0xC0, DtpxSession.Bytes(host.Passed.Single())[5]);
 
+            // a gateway passing the release through hands up a frame its client can read
+            var gateway = new DtpxSession { PassingThrough = true };
             host.DtpxAssembler.BuildDr(new Exception("going down"));
-            host.SendTo(client);
+            host.SendTo(gateway);
+            client.Input.EnQueue(gateway.Passed.Single().DeQueue());
+            client.Parser.Parse();
             Assert.Equal(NetEnums.SocketChannelState.ConnectFailed, client.States.Last());
             Assert.Equal("HGS going down", client.LastError.Message);
         }

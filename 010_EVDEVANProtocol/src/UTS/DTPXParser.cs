@@ -152,7 +152,8 @@ namespace EVDEVAN.Protocol.UTS
 				msg [1] = 0x00;
 				msg [2] = (byte) ((this.full_message_length + 4) / 256);
 				msg [3] = (byte) ((this.full_message_length + 4) % 256);
-				msg [4] = 0x02;
+				// A release is all header, so its header length is the message length less one.
+				msg [4] = (byte) (this.full_message_length - 1);
 				msg [5] = 0x80;
 
 				this.ExtractMessage (msg, 6);

@@ -78,6 +78,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
             LogTrace.Verbose(this, "Int1Parser Entered - ");
             base.ProcessDt();
             Station.HasResponse = false;
+            Int1Status = Int1.Int1Status_Type.I1S_Ok;
             byte hic;
             while ((hic = GetHICLookAHead(0)) != U1Codes.HIC_CMPLT)
             {
