@@ -65,14 +65,6 @@ namespace EVDEVAN.Core.Net
         }
 
         /// <summary>
-        /// Received data not yet taken by the subclass.
-        /// </summary>
-        public QSBDeque InputQueue
-        {
-            get { return as_input_queue; }
-        }
-
-        /// <summary>
         /// Wait for data with zero-length reads, then read what is available.
         /// </summary>
         public bool ZeroBufferRead
