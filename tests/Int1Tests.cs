@@ -118,8 +118,9 @@ namespace EVDEVAN.Tests
             Assert.Equal(0x08, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
             Assert.Equal(0, station.Output.QueueBytesToProcess);
 
-            // an unknown code in one message does not stop the next one from being obeyed
-            station.FromHost(0x99, 0x82, 0x90);
+            // an unknown code ends the processing of its message, but not of the next one
+            station.FromHost(0x99, 0x8A, 0x22, 0x09, 0x20, 0x82, 0x90);
+            Assert.Equal(0x08, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
             station.FromHost(0x8A, 0x22, 0x09, 0x10, 0x82, 0x90);
             Assert.Equal(0x10, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
 

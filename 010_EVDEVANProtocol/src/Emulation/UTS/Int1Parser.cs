@@ -83,6 +83,12 @@ namespace EVDEVAN.Protocol.Emulation.UTS
             while ((hic = GetHICLookAHead(0)) != U1Codes.HIC_CMPLT)
             {
                 LogTrace.Trace(this, "Processing HIC/Left: {0}/{1}", hic, deque.QueueBytesToProcess);
+                // After an error the commands leave their codes unread, so the rest of the message is skipped.
+                if (Int1Status != Int1.Int1Status_Type.I1S_Ok)
+                {
+                    GetHIC();
+                    continue;
+                }
                 switch (hic)
                 {
                     case U1Codes.HIC_OFF:
