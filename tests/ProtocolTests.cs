@@ -124,6 +124,17 @@ namespace EVDEVAN.Tests
         }
 
         [Fact]
+        public void ConnectConfirmWithASecurityOptionStillConnects()
+        {
+            var client = new DtpxSession();
+            // CC with an SPSO option of three bytes (flags, then two more), then DTPX's headers
+            client.Input.EnQueue(new QSBuffer(new byte[] { 0x03, 0x00, 0x00, 0x17, 0x0B, 0xD0, 0, 0, 0, 0, 0,
+                0x3E, 0x03, 0x02, 0xAA, 0xBB, 0xF1, 0x01, 0x20, 0xF2, 0x01, 0x20, 0x8E }));
+            client.Parser.Parse();
+            Assert.Equal(NetEnums.SocketChannelState.Connected, client.States.Single());
+        }
+
+        [Fact]
         public void TlsAlertWhereAFrameWasExpectedIsRefused()
         {
             var client = new DtpxSession();

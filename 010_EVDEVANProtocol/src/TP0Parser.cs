@@ -293,8 +293,8 @@ namespace EVDEVAN.Protocol
                         break;
                     case TP0.OSIOpt.Extended_SPSO_Options:	// Extended security options
                         TP0.ESPOByte1Type spso = (TP0.ESPOByte1Type)base.Get8();
-                        // len is counted down here, but the rest of this option is not skipped, so
-                        // any bytes left over stay unread.
+                        // len is counted down here, and what is left of the option is skipped at
+                        // the end.
                         len--;    // byte 1 of ESPO
                         if ((spso & TP0.ESPOByte1Type.ESPSOB1Additional_Byte) != 0)
                         {
@@ -308,6 +308,7 @@ namespace EVDEVAN.Protocol
                             tp0_security_prinicpal = base.GetString(name_len);
                             len -= (byte)(name_len + 1);
                         }
+                        base.Skip(len);
                         break;
                     case TP0.OSIOpt.MaxTPDU:
                         // This reads one byte whatever the declared length is.
