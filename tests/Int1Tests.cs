@@ -132,6 +132,10 @@ namespace EVDEVAN.Tests
             // a busy device, reported from the station itself: status class, media error, the device
             ((IInt1Station)station).Assembler.ProcessAuxStatus(DeviceDefs.AuxStatus_Type.IC_UTS_DVC_BUSY, true);
             Assert.EndsWith("-34-40-08-03-01-95-90", BitConverter.ToString(station.SentToHost()));
+            // the same from the terminal, for a device the host addressed by category and index
+            station.ConvDevice.db_used_di = true;
+            ((IInt1Station)station).Assembler.ProcessClientInput(new UTSClientMessage(new byte[0], false, false, false) { AuxStatus = DeviceDefs.AuxStatus_Type.IC_UTS_DVC_BUSY, Did = 0x70 });
+            Assert.EndsWith("-34-40-08-03-01-95-90", BitConverter.ToString(station.SentToHost()));
         }
 
         [Fact]

@@ -437,7 +437,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 					if (the_device.db_used_di)
 					{   // Put ODE response class/index
 						this.Put8 (the_device.DeviceCategory);
-						this.Put8 (the_device.DeviceClass);
+						this.Put8 (the_device.DeviceIndex);
 					}
 					else
 					{   // Put ODE response dsc/did
