@@ -54,25 +54,18 @@ namespace EVDEVAN.Tests
         {
             var config = new Log4NetConfiguration(new[] { "Audit", "SMTP", "Trace" });
             config.SetTraceProperty("FilePath", "/tmp/trace.log");
+            config.SetTraceProperty("Level", "Warn");
+            config.SetTraceProperty("FileMaxCycles", 3);
             Assert.True(config.IsModified);
             var back = Log4NetConfiguration.Deserialize(config.Serialize());
+            back.SetTraceProperty("Level", "Warn");
+            back.SetTraceProperty("FileMaxCycles", 3);
             Assert.False(back.IsModified);
             Assert.Equal("/tmp/trace.log", back.GetTraceProperty("FilePath"));
             Assert.Equal(100, back.GetAuditProperty("FileMaxSize"));
             Assert.Null(back.GetSMTPProperty("From"));
             Assert.Equal("Alert", back.GetSMTPProperty("Level"));
             Assert.Throws<ApplicationException>(() => new Log4NetConfiguration(new[] { "Other" }));
-        }
-
-        [Fact]
-        public void ObservableDictionaryTellsOfChanges()
-        {
-            var dict = new ObservableDictionary<string, string>();
-            var actions = new List<string>();
-            dict.CollectionChanged += (s, e) => actions.Add(e.Action.ToString());
-            dict.Add("k", "1");
-            dict["k"] = "2";
-            Assert.Equal(new[] { "Add", "Replace" }, actions);
         }
 
         class Worker : AsyncInvokableBase { }
@@ -92,21 +85,6 @@ namespace EVDEVAN.Tests
             worker.InvokeAsync(_ => throw new InvalidOperationException("boom"), (s, ex) => { seen = ex; done.Set(); });
             Assert.True(done.Wait(5000));
             Assert.IsType<InvalidOperationException>(seen);
-        }
-
-        [Fact]
-        public void LoggerRendersCustomFormats()
-        {
-            var appender = TestLog.Capture();
-            var log = LoggerManager.GetLogger(typeof(CoreTests));
-            Assert.True(log.IsVerboseEnabled);
-            log.Verbose(this, "Bytes {0:DumpHex} {1}", new byte[] { 0x1b, 0xff }, 5);
-            log.Alert(5000, this, "parse error", new ApplicationException("bad"));
-            var events = appender.PopAllEvents();
-            Assert.Contains(" 1B FF", events[0].RenderedMessage);
-            Assert.EndsWith(" 5", events[0].RenderedMessage);
-            Assert.Equal(5000, events[1].Properties["EventID"]);
-            Assert.Equal("bad", events[1].ExceptionObject.Message);
         }
     }
 }

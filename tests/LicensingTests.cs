@@ -64,6 +64,18 @@ namespace EVDEVAN.Tests
         }
 
         [Fact]
+        public void ContainerRefusesAnUnknownKeyAndFindsByValue()
+        {
+            var container = new LicenseContainer(new[] { NewLicense("E1", 1, DateTime.Today.AddYears(1)), NewLicense("V1", 1, DateTime.Today.AddYears(1)) });
+            Assert.Throws<ApplicationException>(() => container.Add(NewLicense("X1", 1, DateTime.Today.AddYears(1))));
+            Assert.Equal(2, container.Count);
+
+            var serial = System.ComponentModel.TypeDescriptor.GetProperties(typeof(License))["Serial"];
+            Assert.Equal(1, container.Find(serial, new string("V1".ToCharArray())));
+            Assert.Equal(-1, container.Find(serial, "Z9"));
+        }
+
+        [Fact]
         public void ContainerPersistsAndLoadsBack()
         {
             string file = Path.Combine(TestWeb.TempFolder(), "licenses.xml");

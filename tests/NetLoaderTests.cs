@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using EVDEVAN.Core.Forms;
@@ -124,15 +125,18 @@ namespace EVDEVAN.Tests
         }
 
         [Fact]
-        public void ExceptionDisplayShowsTheWholeChain()
+        public void ErrorButtonShowsTheWholeChain()
         {
-            using (var display = new ExceptionDisplay())
+            using (var form = new GUILoader())
             {
-                display.Exception = new ApplicationException("outer", new InvalidOperationException("inner"));
-                display.Show();
-                string text = display.Controls[0].Text;
-                Assert.Contains("System.ApplicationException: outer", text);
-                Assert.Contains("System.InvalidOperationException: inner", text);
+                Private.Set(form, "guil_last_exception", new ApplicationException("outer", new InvalidOperationException("inner")));
+                Private.Call(form, "btn_ShowError_Click", form, EventArgs.Empty);
+                using (var display = Application.OpenForms.OfType<ExceptionDisplay>().Single())
+                {
+                    string text = display.Controls[0].Text;
+                    Assert.Contains("System.ApplicationException: outer", text);
+                    Assert.Contains("System.InvalidOperationException: inner", text);
+                }
             }
         }
     }

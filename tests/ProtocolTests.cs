@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using EVDEVAN.Core.Net;
 using EVDEVAN.Core.Queue;
 using EVDEVAN.Protocol;
@@ -27,6 +28,7 @@ namespace EVDEVAN.Tests
         public readonly List<QSBDeque> Passed = new List<QSBDeque>();
         public readonly List<NetEnums.SocketChannelState> States = new List<NetEnums.SocketChannelState>();
         public Exception LastError;
+        public bool StopAfterEachMessage;
         public DTPXParser DtpxParser;
         public DTPXAssembler DtpxAssembler;
 
@@ -42,7 +44,7 @@ namespace EVDEVAN.Tests
         public bool ReceiveIsPaused { get { return false; } }
         public NetEnums.SocketChannelState State { get; set; } = NetEnums.SocketChannelState.SCS_channel_open;
         public void FireStateChange(NetEnums.SocketChannelState new_state, Exception ex) { States.Add(new_state); LastError = ex; }
-        public bool PassMessageIn(QSBDeque the_message) { Passed.Add(the_message); return false; }
+        public bool PassMessageIn(QSBDeque the_message) { Passed.Add(the_message); return StopAfterEachMessage; }
         public void RestartReceive() { }
         public void SendToHost() { Assembler.FixUp(); }
 
@@ -146,6 +148,27 @@ namespace EVDEVAN.Tests
             pending.Input.EnQueue(new QSBuffer(new byte[] { 0x15, 0x03, 0x01, 0x00, 0x02, 0x02, 0x28 }));
             var alert = Assert.Throws<EmulationException>(() => pending.Parser.Parse());
             Assert.Equal("SSL Alert message", alert.InnerException.Message);
+        }
+
+        [Fact]
+        public void ParsingGoesOnAfterAStopAndAfterARefusedHeader()
+        {
+            var host = new DtpxSession();
+            var client = new DtpxSession { StopAfterEachMessage = true };
+            for (int i = 0; i < 2; i++)
+            {
+                host.DtpxAssembler.BuildFASec(new SPSOTicket(1, "TICKET"));
+                host.SendToHost();
+            }
+            client.Input.EnQueue(new QSBuffer(DtpxSession.Bytes(host.Output)));
+            client.Parser.Parse();
+            Assert.Single(client.Passed);
+            client.Parser.Parse();
+            Assert.Equal(2, client.Passed.Count);
+
+            client.Input.EnQueue(new QSBuffer(new byte[] { 0x04, 0x00, 0x00, 0x07, 0x02, 0xF0, 0x80 }));
+            Assert.Throws<EmulationException>(() => client.Parser.Parse());
+            Assert.True(Task.Run(() => client.Input.EnQueue(new QSBuffer(new byte[] { 0x03 }))).Wait(5000));
         }
 
         class EchoListener : ListenerBase

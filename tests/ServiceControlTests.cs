@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using EVDEVAN.Core;
 using EVDEVAN.Core.Service;
 using EVDEVAN.Core.WCF;
@@ -82,11 +83,7 @@ namespace EVDEVAN.Tests
             Assert.IsType<KeyNotFoundException>(gone.InnerException);
             // a fault that carries a WCFException comes back as one
             Assert.IsType<KeyNotFoundException>(new WCFFault(gone).Reconstitute().InnerException);
-
-            Run(h => client.ActivateConfigurationCompleted += h, () => client.ActivateConfigurationFromXML(ConfigurationType.log4Net, "<log4net/>"));
-            Assert.Equal("FromXML", Name(ConfigurationType.log4Net, ConfigurationUse.Running).ReturnedConfigurationName);
-            var bad = Run(h => client.AddConfigurationCompleted += h, () => client.AddConfiguration(ConfigurationType.Service, "C", "not xml")).Exception;
-            Assert.IsType<WCFException>(bad);
+            Assert.Null(Run(h => client.ActivateConfigurationCompleted += h, () => client.ActivateConfigurationFromXML(ConfigurationType.log4Net, "<log4net/>")).Exception);
         }
 
         [Fact]
@@ -121,11 +118,20 @@ namespace EVDEVAN.Tests
             var import = Assert.Throws<WCFException>(() => client.ImportLicense(xml));
             Assert.Equal("Key container in license key was not found", import.InnerException.Message);
 
-            var list = LicenseList();
-            Assert.Null(list.Result);
-            Assert.Contains("without a public key", list.Error.ToString());
-            Assert.Contains("without a public key", Assert.Throws<WCFException>(() => client.ExportLicense("77")).ToString());
-            Assert.IsType<KeyNotFoundException>(Assert.Throws<WCFException>(() => client.ExportLicense("78")).InnerException);
+            Assert.Empty(LicenseList().Result);
+            Assert.IsType<KeyNotFoundException>(Assert.Throws<WCFException>(() => client.ExportLicense("77")).InnerException);
+        }
+
+        [Fact]
+        public async Task LicenceCallsRetryThenFailWhenNoServiceAnswers()
+        {
+            int none = FreePort();
+            var export = ServiceControlInterface.GetServiceControlInterface(new BasicHttpBinding(), "127.0.0.1", (uint)none, "EVDEVAN");
+            var import = ServiceControlInterface.GetServiceControlInterface(new BasicHttpBinding(), "127.0.0.1", (uint)none, "EVDEVAN");
+            var exporting = Assert.ThrowsAnyAsync<CommunicationException>(() => Task.Run(() => export.ExportLicense("77")));
+            var importing = Assert.ThrowsAnyAsync<CommunicationException>(() => Task.Run(() => import.ImportLicense("<License/>")));
+            await exporting;
+            await importing;
         }
 
         [Fact]

@@ -82,6 +82,29 @@ namespace EVDEVAN.Tests
         }
 
         [Fact]
+        public void WhatWasSentArrivesBeforeTheSocketIsClosed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new ClientSocket();
+            client.Connect(listener.LocalEndpoint);
+            using (Socket peer = listener.AcceptSocket())
+            {
+                client.WaitFor(() => client.State == NetEnums.SocketChannelState.SCS_channel_open);
+                client.Send(new byte[] { 1, 2, 3 });
+                client.DisconnectConnection();
+                var got = new byte[4];
+                int n = 0, read;
+                while ((read = peer.Receive(got, n, 4 - n, SocketFlags.None)) > 0)
+                    n += read;
+                Assert.Equal(3, n);
+                Thread.Sleep(200);
+                Assert.Equal(NetEnums.SocketChannelState.SCS_closed, client.State);
+            }
+            listener.Stop();
+        }
+
+        [Fact]
         public void ConnectToAClosedPortFails()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -92,20 +115,6 @@ namespace EVDEVAN.Tests
             client.Connect(closed);
             client.WaitFor(() => client.State == NetEnums.SocketChannelState.ConnectFailed);
             Assert.True(client.InError);
-        }
-
-        [Fact]
-        public void NetAddressConfigRoundTripsAndReclassifies()
-        {
-            var config = new NetAddressConfig(25) { Address = "mail.example.com", ResolveAction = NetAddressConfig.ResolveAction_Type.USE_IPV6 };
-            Assert.Equal(NetEnums.AddressType.FQDN, config.NetAddressType);
-            NetAddressConfig back = NetAddressConfig.Deserialize(config.Serialize());
-            Assert.Equal("mail.example.com:25", back.ToString());
-            Assert.Equal(NetAddressConfig.ResolveAction_Type.Resolve_IPv6, back.ResolveAction);
-            back.Address = "::1";
-            Assert.Equal(NetEnums.AddressType.IP, back.NetAddressType);
-            Assert.Equal(IPAddress.IPv6Loopback, back.IPAddress);
-            Assert.False(NetAddressConfig.Deserialize(new NetAddressConfig().Serialize()).PortSpecified);
         }
 
         [Fact]

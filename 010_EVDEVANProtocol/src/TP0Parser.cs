@@ -133,6 +133,7 @@ namespace EVDEVAN.Protocol
         public override void Parse()
         {
             QSBDeque potential_return = null;
+            bool is_deque_locked = true;
             this.deque.Lock();
             LogTrace.Verbose(this, "TP0 Entered - {0:info} {1:info}", deque, deque.FirstQSB);
             try {
@@ -141,6 +142,7 @@ namespace EVDEVAN.Protocol
                     // The deque stays unlocked while a message is parsed and is locked again
                     // before the next check or on exit.
                     deque.Unlock();
+                    is_deque_locked = false;
                     potential_return = null;
                     // This length is used as a counter of option bytes still to be read; every
                     // Process method counts it down through ConsumeHeader.
@@ -201,11 +203,13 @@ namespace EVDEVAN.Protocol
                     // stop parsing for a bit and let the next level up try to parse this data.
                     if (remaining_message_length == 0)
                     {
-                        // When the layer above accepts the message, the loop stops with the deque
-                        // locked and is_parse_in_progress still set.
+                        // When the layer above asks to stop, the loop stops with the deque locked;
+                        // the next Parse goes on with the next message.
                         if ((potential_return != null) &&
                             (base.ParserOwner.PassMessageIn(potential_return) == true))
                         {
+                            is_parse_in_progress = false;
+                            full_message_length = 0;
                             deque.Lock();
                             break;
                         }
@@ -237,9 +241,12 @@ namespace EVDEVAN.Protocol
                         Monitor.Exit(base.ParserOwner);
                     }
                     deque.Lock();
-
+                    is_deque_locked = true;
                 }
             } catch (EmulationException ee) {
+                // A refused header leaves the deque locked; it is released on the way out.
+                if (is_deque_locked)
+                    deque.Unlock();
                 // The SSL alert is matched by its message text, so these strings must stay the
                 // same as the ones thrown in CheckForCompleteMessage.
                 if (ee.Message == "Exception" && ee.InnerException.Message == "SSL Alert message")

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using EVDEVAN.Core.Log4Net;
 using EVDEVAN.Core.Queue;
 using EVDEVAN.Core.Security;
@@ -28,6 +29,8 @@ namespace EVDEVAN.Core.Net
         private AsyncSocketState as_last_receive_state;
         private bool as_in_error;
         private bool as_zero_buffer_read;
+        private readonly object as_send_lock = new object();
+        private int as_sends_pending;
 
         protected AsyncSocket()
         {
@@ -96,17 +99,6 @@ namespace EVDEVAN.Core.Net
         }
 
         /// <summary>
-        /// Listens on the_endpoint and accepts connections, each handed to OnAccept.
-        /// </summary>
-        public void Listen(EndPoint the_endpoint, int backlog)
-        {
-            as_socket.Bind(the_endpoint);
-            as_socket.Listen(backlog);
-            FireStateChange(NetEnums.SocketChannelState.SCS_channel_open, null);
-            new AsyncSocketState(this).Accept();
-        }
-
-        /// <summary>
         /// Posts a receive unless one is already outstanding.
         /// </summary>
         public void Receive()
@@ -118,17 +110,24 @@ namespace EVDEVAN.Core.Net
 
         public void Send(byte[] the_bytes)
         {
+            lock (as_send_lock)
+                as_sends_pending++;
             AsyncSocketState.Send(this, the_bytes, the_bytes.Length, SocketFlags.None);
         }
 
         /// <summary>
-        /// Closes the connection and sets the channel state to SCS_closed.
+        /// Lets the sends already handed to the socket finish, closes the connection and sets
+        /// the channel state to SCS_closed.
         /// </summary>
         public virtual void DisconnectConnection()
         {
             Socket the_socket = as_socket;
             if (the_socket != null)
             {
+                // A failed send aborts the channel, which ends the wait as well.
+                lock (as_send_lock)
+                    while (as_sends_pending > 0 && as_state < NetEnums.SocketChannelState.SCS_closed && the_socket.Connected)
+                        Monitor.Wait(as_send_lock, 10);
                 try
                 {
                     if (the_socket.Connected)
@@ -146,22 +145,6 @@ namespace EVDEVAN.Core.Net
 
         public void CBAccept(IAsyncResult ar)
         {
-            Socket accepted;
-            try
-            {
-                accepted = as_socket.EndAccept(ar);
-            }
-            catch (ObjectDisposedException)
-            {
-                return;
-            }
-            catch (SocketException se)
-            {
-                LogTraceSocketException(se, "EndAccept", "AsyncSocket.CBAccept");
-                return;
-            }
-            new AsyncSocketState(this).Accept();
-            OnAccept(accepted);
         }
 
         public void CBConnect(IAsyncResult ar)
@@ -169,6 +152,10 @@ namespace EVDEVAN.Core.Net
             try
             {
                 as_socket.EndConnect(ar);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
             }
             catch (SocketException se)
             {
@@ -178,6 +165,9 @@ namespace EVDEVAN.Core.Net
                 return;
             }
             FireStateChange(NetEnums.SocketChannelState.SCS_connected, null);
+            // The owner may have closed the socket on hearing of the connection.
+            if (as_state >= NetEnums.SocketChannelState.SCS_closed)
+                return;
             FireStateChange(NetEnums.SocketChannelState.SCS_channel_open, null);
             Receive();
         }
@@ -217,6 +207,11 @@ namespace EVDEVAN.Core.Net
         public void CBSend(IAsyncResult ar, AsyncSocketState the_state)
         {
             LogTrace.Trace(this, "Sent - {0}", the_state);
+            lock (as_send_lock)
+            {
+                as_sends_pending--;
+                Monitor.PulseAll(as_send_lock);
+            }
         }
 
         public void FireStateChange(NetEnums.SocketChannelState new_state, Exception ex)
@@ -238,14 +233,6 @@ namespace EVDEVAN.Core.Net
 
         protected virtual void OnStateChange(NetEnums.SocketChannelState new_state, Exception ex)
         {
-        }
-
-        /// <summary>
-        /// A listening socket accepted a connection; by default it is closed.
-        /// </summary>
-        protected virtual void OnAccept(Socket the_accepted_socket)
-        {
-            the_accepted_socket.Close();
         }
 
         protected virtual void OnResolve(EnumedIPAddress the_addresses)

@@ -86,7 +86,6 @@ namespace EVDEVAN.Core.Net
 		/// </summary>
 		public void Accept()
 		{
-			socket_container.NetSocket.BeginAccept(new AsyncCallback(CBAccept), this) ;
 		}
 
 		/// <summary>

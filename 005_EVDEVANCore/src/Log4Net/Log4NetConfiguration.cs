@@ -217,9 +217,8 @@ namespace EVDEVAN.Core.Log4Net
         /// <param name="propertyValue">Object containing the value of the property to set</param>
         public void SetAuditProperty(string propertyName, object propertyValue)
         {
-            // The stored value and the new value are compared as object references. A missing
-            // propertyName throws KeyNotFoundException from the indexer.
-            if (AuditProperties[propertyName] != propertyValue)
+            // A missing propertyName throws KeyNotFoundException from the indexer.
+            if (!Equals(AuditProperties[propertyName], propertyValue))
             {
                 AuditProperties[propertyName] = propertyValue;
                 base.IsModified = true;
@@ -246,7 +245,7 @@ namespace EVDEVAN.Core.Log4Net
         /// <param name="propertyValue">Object containing the value of the property to set</param>
         public void SetSMTPProperty(string propertyName, object propertyValue)
         {
-            if (SMTPProperties[propertyName] != propertyValue)
+            if (!Equals(SMTPProperties[propertyName], propertyValue))
             {
                 SMTPProperties[propertyName] = propertyValue;
                 base.IsModified = true;
@@ -272,7 +271,7 @@ namespace EVDEVAN.Core.Log4Net
         /// <param name="propertyValue">Object containing the value of the property to set</param>
         public void SetTraceProperty(string propertyName, object propertyValue)
         {
-            if (TraceProperties[propertyName] != propertyValue)
+            if (!Equals(TraceProperties[propertyName], propertyValue))
             {
                 TraceProperties[propertyName] = propertyValue;
                 // Subscribers receive only "TraceProperties" here, without the key. They also hear

@@ -754,20 +754,22 @@ namespace EVDEVAN.Core.Service
             string exported_license = null;
             int retry_count = 3;
 
-            try
+            while (true)
             {
-                // This call is synchronous and makes a single attempt. A connection failure may
-                // reconnect through ProcessCommunicationsException, but the call is not repeated,
-                // and null is returned in that case.
-                exported_license = Channel.ExportLicense(licenseSerial);
-            }
-            catch (FaultException<EVDEVAN.Core.WCF.WCFFault> fex)
-            {
-                throw fex.Detail.Reconstitute();
-            }
-            catch (CommunicationException cex)
-            {
-                ProcessCommunicationsException(cex, ref retry_count);
+                try
+                {
+                    exported_license = Channel.ExportLicense(licenseSerial);
+                    break;
+                }
+                catch (FaultException<EVDEVAN.Core.WCF.WCFFault> fex)
+                {
+                    throw fex.Detail.Reconstitute();
+                }
+                catch (CommunicationException cex)
+                {
+                    ProcessCommunicationsException(cex, ref retry_count);
+                    continue;
+                }
             }
 
             return exported_license;
@@ -869,19 +871,22 @@ namespace EVDEVAN.Core.Service
         {
             int retry_count = 3;
 
-            try
+            while (true)
             {
-                // This call is synchronous and makes a single attempt; after a recoverable
-                // connection failure it returns normally even though the import was not repeated.
-                Channel.ImportLicense(newLicense);
-            }
-            catch (FaultException<EVDEVAN.Core.WCF.WCFFault> fex)
-            {
-                throw fex.Detail.Reconstitute();
-            }
-            catch (CommunicationException cex)
-            {
-                ProcessCommunicationsException(cex, ref retry_count);
+                try
+                {
+                    Channel.ImportLicense(newLicense);
+                    break;
+                }
+                catch (FaultException<EVDEVAN.Core.WCF.WCFFault> fex)
+                {
+                    throw fex.Detail.Reconstitute();
+                }
+                catch (CommunicationException cex)
+                {
+                    ProcessCommunicationsException(cex, ref retry_count);
+                    continue;
+                }
             }
         }
 

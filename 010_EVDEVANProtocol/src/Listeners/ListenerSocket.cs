@@ -35,14 +35,15 @@ namespace EVDEVAN.Protocol.Listeners
         internal Socket Socket { get { return ls_socket; } }
 
         /// <summary>
-        /// Binding here means an address already in use fails the constructor, before any listen or
-        /// accept starts.
+        /// Binding and listening here means an address already in use fails the constructor, before
+        /// any accept starts; the socket listens once, with a backlog of 10 pending connections.
         /// </summary>
         internal ListenerSocket(ListenerBase listener, IPEndPoint endPoint)
         {
             ls_listener = listener;
             ls_socket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             ls_socket.Bind(endPoint);
+            ls_socket.Listen(10);
             ls_queued_accept_count = 0;
             ls_socket_name = "ListenerSocket(" + endPoint.Address.ToString() + ")";
 
@@ -55,9 +56,6 @@ namespace EVDEVAN.Protocol.Listeners
 
         internal void BeginAccept()
         {
-            // Listen is called again before every accept, with a backlog of 10 pending
-            // connections.
-            ls_socket.Listen(10);
             ls_socket.BeginAccept(CBAccept, this);
             // Incremented after BeginAccept returns; if BeginAccept throws, the count is never
             // raised.

@@ -270,11 +270,9 @@ namespace EVDEVAN.Licensing.Consumer
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
-				// This compares references, so boxed values or equal strings held in different
-				// instances do not match; when nothing matches, 0 is returned and not -1.
-				if (property.GetValue(this[i]) == key) return i;
+				if (Equals(property.GetValue(this[i]), key)) return i;
 			}
-			return 0;
+			return -1;
 		}
 
 		public void RemoveIndex(PropertyDescriptor property)
@@ -631,9 +629,6 @@ namespace EVDEVAN.Licensing.Consumer
 		/// <returns>Index of the added license</returns>
 		public int Add(object new_license)
 		{
-			// The item is appended before the key check, so a license with an unknown key
-			// container stays in the list even though the method throws.
-			int index = base.Add(new_license);
 			License the_license = (License) new_license;
 			bool key_found = false;
 
@@ -652,6 +647,7 @@ namespace EVDEVAN.Licensing.Consumer
 			{
 				throw new ApplicationException("Key container in license key was not found");
 			}
+			int index = base.Add(new_license);
 
 			the_license.UsageChanged += new License.UsageChangedHandler(this.OnLicenseUsageChanged);
 			FireListChangedEvent(new ListChangedEventArgs(ListChangedType.ItemAdded, index, index));
