@@ -41,34 +41,21 @@ namespace EVDEVAN.Core.Log4Net
         }
 
         public void Verbose(object source, string format, params object[] args) { Log(Level.Verbose, null, source, format, args); }
-        public void Verbose(object source, Exception ex) { Log(Level.Verbose, null, source, null, null, ex); }
-        public void Verbose(int eventId, object source, string format, params object[] args) { Log(Level.Verbose, eventId, source, format, args); }
         public void Verbose(object message) { Log(Level.Verbose, null, message, null, null); }
 
         public void Trace(object source, string format, params object[] args) { Log(Level.Trace, null, source, format, args); }
-        public void Trace(object source, Exception ex) { Log(Level.Trace, null, source, null, null, ex); }
-        public void Trace(int eventId, object source, string format, params object[] args) { Log(Level.Trace, eventId, source, format, args); }
-        public void Trace(object message) { Log(Level.Trace, null, message, null, null); }
 
         public void Debug(object source, string format, params object[] args) { Log(Level.Debug, null, source, format, args); }
         public void Debug(object source, Exception ex) { Log(Level.Debug, null, source, null, null, ex); }
-        public void Debug(int eventId, object source, string format, params object[] args) { Log(Level.Debug, eventId, source, format, args); }
-        public void Debug(object message) { Log(Level.Debug, null, message, null, null); }
 
         public void Info(object source, string format, params object[] args) { Log(Level.Info, null, source, format, args); }
-        public void Info(object source, Exception ex) { Log(Level.Info, null, source, null, null, ex); }
-        public void Info(int eventId, object source, string format, params object[] args) { Log(Level.Info, eventId, source, format, args); }
         public void Info(object message) { Log(Level.Info, null, message, null, null); }
 
         public void Notice(object source, string format, params object[] args) { Log(Level.Notice, null, source, format, args); }
-        public void Notice(object source, Exception ex) { Log(Level.Notice, null, source, null, null, ex); }
         public void Notice(int eventId, object source, string format, params object[] args) { Log(Level.Notice, eventId, source, format, args); }
-        public void Notice(object message) { Log(Level.Notice, null, message, null, null); }
 
         public void Warn(object source, string format, params object[] args) { Log(Level.Warn, null, source, format, args); }
-        public void Warn(object source, Exception ex) { Log(Level.Warn, null, source, null, null, ex); }
         public void Warn(int eventId, object source, string format, params object[] args) { Log(Level.Warn, eventId, source, format, args); }
-        public void Warn(object message) { Log(Level.Warn, null, message, null, null); }
 
         public void Error(object source, string format, params object[] args) { Log(Level.Error, null, source, format, args); }
         public void Error(object source, Exception ex) { Log(Level.Error, null, source, null, null, ex); }
@@ -78,7 +65,6 @@ namespace EVDEVAN.Core.Log4Net
         public void Alert(object source, string format, params object[] args) { Log(Level.Alert, null, source, format, args); }
         public void Alert(object source, Exception ex) { Log(Level.Alert, null, source, null, null, ex); }
         public void Alert(int eventId, object source, string format, params object[] args) { Log(Level.Alert, eventId, source, format, args); }
-        public void Alert(object message) { Log(Level.Alert, null, message, null, null); }
 
         private void Log(Level level, int? eventId, object source, string format, object[] args, Exception ex = null)
         {
