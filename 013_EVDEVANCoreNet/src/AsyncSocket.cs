@@ -187,14 +187,19 @@ namespace EVDEVAN.Core.Net
 		}
 
 		/// <summary>
-		/// Data arrived: it goes to the secure engine when InputAction says so, else to the input
-		/// queue for OnReceive; then the next receive is posted.
+		/// Data arrived: it goes to the secure engine when InputAction says so (to its negotiation
+		/// until the channel is open), else to the input queue for OnReceive; then the next receive
+		/// is posted.
 		/// </summary>
 		public void CBReceive(IAsyncResult ar, AsyncSocketState the_state, QSBuffer the_buffer)
 		{
 			if (as_input_action == ASInputActionType.ASIAEngine && as_secure_engine != null)
 			{
-				as_secure_engine.DecodeData(the_buffer);
+				// Until the channel is open, what arrives is the peer's part of the handshake.
+				if (as_secure_engine.EngineState < ISecureEngineState.EngineOpen)
+					as_secure_engine.NegotiateChannel(the_buffer);
+				else
+					as_secure_engine.DecodeData(the_buffer);
 			}
 			else
 			{

@@ -33,7 +33,8 @@ namespace EVDEVAN.Core.Security
 		/// <summary>
 		/// One step of the exchange: peer_data is the peer's last token (null for a client's
 		/// first step); returns the token for the peer, if any, which is also raised as a
-		/// ChannelSetupStep. The engine is open when the exchange completes.
+		/// ChannelSetupStep. The engine is open when the exchange completes; a token that has
+		/// not all arrived is kept for the next call.
 		/// </summary>
 		public override unsafe byte[] NegotiateChannel(QSBuffer peer_data)
 		{
@@ -43,9 +44,15 @@ namespace EVDEVAN.Core.Security
 			_SecBufferDesc in_desc = new _SecBufferDesc { cBuffers = 1, pBuffers = &in_buffer };
 			_SecBuffer out_buffer = new _SecBuffer { buffer_type = Secur32.SECBUFFER_TOKEN };
 			_SecBufferDesc out_desc = new _SecBufferDesc { cBuffers = 1, pBuffers = &out_buffer };
-			byte[] peer_bytes = peer_data == null ? null : new byte[peer_data.DataLength];
+			int left = sspieb_residual_data_buffer == null ? 0 : sspieb_residual_data_buffer.Length;
+			byte[] peer_bytes = peer_data == null ? null : new byte[left + peer_data.DataLength];
 			if (peer_bytes != null)
-				Array.Copy(peer_data.Bytes, peer_bytes, peer_bytes.Length);
+			{
+				if (left > 0)
+					Array.Copy(sspieb_residual_data_buffer, peer_bytes, left);
+				Array.Copy(peer_data.Bytes, 0, peer_bytes, left, peer_data.DataLength);
+			}
+			sspieb_residual_data_buffer = null;
 			bool has_context = block->context_handle != null;
 			uint requirements = SSPIEngineAddSecurityContextBits(ContextRequirements);
 			uint attributes;
@@ -75,6 +82,12 @@ namespace EVDEVAN.Core.Security
 				}
 			}
 			block->status = status;
+			if (status == Secur32.SEC_E_INCOMPLETE_MESSAGE)
+			{
+				// The peer's token has not all arrived: it waits for the rest.
+				sspieb_residual_data_buffer = peer_bytes;
+				return null;
+			}
 			block->context_handle = &block->context;
 			block->context_attributes = attributes;
 			if (status == Secur32.SEC_I_COMPLETE_NEEDED || status == Secur32.SEC_I_COMPLETE_AND_CONTINUE)

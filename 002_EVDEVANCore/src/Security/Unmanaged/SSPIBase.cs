@@ -13,7 +13,7 @@ namespace EVDEVAN.Core.Security.Unmanaged
 		[FieldOffset(0)] public _SecHandle* credential_handle;
 		[FieldOffset(4)] public uint requested_attributes;
 		[FieldOffset(8)] public uint context_attributes;
-		[FieldOffset(12)] public _SecHandle context;
+		[FieldOffset(56)] public _SecHandle context;
 		[FieldOffset(16)] public _SecHandle* context_handle;
 		[FieldOffset(20)] public int status;
 		/// <summary>SecPkgContext_StreamSizes: header, trailer, maximum message, buffers, block size.</summary>
