@@ -116,15 +116,17 @@ namespace EVDEVAN.Core.Net
 		}
 
 		/// <summary>
-		/// Lets the sends already handed to the socket finish, closes the connection and sets
-		/// the channel state to SCS_closed.
+		/// Lets the sends already handed to the socket finish, sets the channel state to
+		/// SCS_closed, then shuts the connection down and closes it.
 		/// </summary>
 		public virtual void DisconnectConnection()
 		{
 			Socket the_socket = as_socket;
-			// A failed send aborts the channel, which ends the wait as well.
+			// A failed send aborts the channel, which ends the wait as well; a send the channel's
+			// state did not let start is given up on after five seconds.
+			DateTime give_up = DateTime.Now.AddSeconds(5);
 			lock (as_send_lock)
-				while (the_socket != null && as_sends_pending > 0 && as_state < NetEnums.SocketChannelState.SCS_closed && the_socket.Connected)
+				while (the_socket != null && as_sends_pending > 0 && as_state < NetEnums.SocketChannelState.SCS_closed && the_socket.Connected && DateTime.Now < give_up)
 					Monitor.Wait(as_send_lock, 10);
 			// Closed first: the receive that the shutdown interrupts then reports nothing more.
 			if (as_state < NetEnums.SocketChannelState.SCS_closed)
