@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
 using System.Threading;
+using System.Xml;
+using System.Xml.Serialization;
 using EVDEVAN.Core;
 using EVDEVAN.Core.Log4Net;
 using Xunit;
@@ -27,6 +31,9 @@ namespace EVDEVAN.Tests
             Assert.Equal(TriStateEnum.On, state);
             state.FromNullableBool(null);
             Assert.Null(state.ToNullableBool());
+            Assert.False("AaA".ContainsOnly('a', StringComparison.Ordinal));
+            Assert.True("AaA".ContainsOnly('a', StringComparison.OrdinalIgnoreCase));
+            Assert.Equal("42", ((TriStateEnum)42).GetFriendlyName());
         }
 
         [Fact]
@@ -35,6 +42,7 @@ namespace EVDEVAN.Tests
             Assert.Equal(0, new CaseInsenstiveString("abc").CompareTo(new CaseInsenstiveString("ABC")));
             Assert.True(new CaseInsenstiveString("abc").Equals(new CaseInsenstiveString("AbC")));
             Assert.Throws<InvalidCastException>(() => new CaseInsenstiveString("a").CompareTo((object)"a"));
+            Assert.Contains(new CaseInsenstiveString("ABC"), new HashSet<CaseInsenstiveString> { new CaseInsenstiveString("abc") });
         }
 
         [Fact]
@@ -47,6 +55,11 @@ namespace EVDEVAN.Tests
             Assert.Equal("path=a/20b/2Fc" + Environment.NewLine, nvp.ToString("E", null));
             Assert.Throws<ApplicationException>(() => nvp.Add("Other", "x"));
             Assert.Throws<ArgumentException>(() => nvp.Add("PATH", "again"));
+            var serializer = new DataContractSerializer(typeof(NameValuePairCollection));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, nvp);
+            stream.Position = 0;
+            Assert.Equal("a b/c", ((NameValuePairCollection)serializer.ReadObject(stream))["PATH"]);
         }
 
         [Fact]
@@ -66,6 +79,19 @@ namespace EVDEVAN.Tests
             Assert.Null(back.GetSMTPProperty("From"));
             Assert.Equal("Alert", back.GetSMTPProperty("Level"));
             Assert.Throws<ApplicationException>(() => new Log4NetConfiguration(new[] { "Other" }));
+        }
+
+        [Fact]
+        public void SerializableDictionaryReadsIndentedXml()
+        {
+            var serializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
+            var text = new StringWriter();
+            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true }))
+            {
+                serializer.Serialize(writer, new SerializableDictionary<string, string> { { "a", "b" } });
+            }
+            var back = (SerializableDictionary<string, string>)serializer.Deserialize(XmlReader.Create(new StringReader(text.ToString())));
+            Assert.Equal("b", back["a"]);
         }
 
         class Worker : AsyncInvokableBase { }

@@ -116,6 +116,9 @@ namespace JALLALIO.NetLoader {
 				strm.Close();
 				strm.Dispose();
 			} catch(Exception ex) {
+				if(strm != null) {
+					strm.Close();
+				}
 				SetErrorMessage("Error processing application download configuration file", ex);
 				return false;
 			}
@@ -191,6 +194,9 @@ namespace JALLALIO.NetLoader {
 				strm.Close();
 				strm.Dispose();
 			} catch(Exception ex) {
+				if(strm != null) {
+					strm.Close();
+				}
 				SetErrorMessage("Error processing loader configuration file",ex);
 				return false;
 			}
@@ -348,8 +354,8 @@ namespace JALLALIO.NetLoader {
 
 		private bool RetrieveInstanceConfiguration() {
 			const string ERROR_MESSAGE_START = "<WebPageErrorMessage";
-			System.IO.StreamReader insrdr;
-			System.IO.StreamWriter outs;
+			System.IO.StreamReader insrdr = null;
+			System.IO.StreamWriter outs = null;
 
 			System.Net.HttpWebRequest req;
 			System.Net.HttpWebResponse resp;
@@ -439,6 +445,12 @@ namespace JALLALIO.NetLoader {
 					insrdr.Close();
 					insrdr.Dispose();
 				} catch(Exception ex) {
+					if(outs != null) {
+						outs.Close();
+					}
+					if(insrdr != null) {
+						insrdr.Close();
+					}
 					SetErrorMessage("Could not preprocess application instance configuration", ex);
 					return false;
 				}

@@ -43,6 +43,12 @@ namespace EVDEVAN.Core
 			return string.Equals(cis_string, other.cis_string, StringComparison.InvariantCultureIgnoreCase);
 		}
 
+		public override int GetHashCode()
+		{
+			// Strings that differ only in case hash alike, as Equals needs for dictionary keys.
+			return cis_string == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(cis_string);
+		}
+
 		public override string ToString()
 		{
 			return this.cis_string;

@@ -2,6 +2,8 @@ using System.Reflection;
 using System.IO;
 using System;
 
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
 	internal class AssemblyInfo
@@ -10,7 +12,7 @@ namespace EVDEVAN.Core
 
 		public AssemblyInfo (Type type) : this(type.Assembly) { }
 		
-		private string m_CompanyPathName = "JALLALIO Worldwide";
+		private string m_CompanyPathName;
 		public AssemblyInfo (Assembly assembly)
 		{
 			m_Assembly = assembly;

@@ -213,9 +213,9 @@ namespace EVDEVAN.Core
                                            Char targetChar,
                                            StringComparison stringComparison)
         {
-            // Both sides are lowered with the invariant culture, so 'A' and 'a' match each other.
-            // Example: "AaA" with 'a' gives true, and "" gives true for any char.
-            return targetString.ToLowerInvariant().All(c => c == Char.ToLowerInvariant(targetChar));
+            // Each char is compared with the given comparison: "AaA" with 'a' gives true under
+            // OrdinalIgnoreCase and false under Ordinal, and "" gives true for any char.
+            return targetString.All(c => String.Equals(c.ToString(), targetChar.ToString(), stringComparison));
         }
 
         /// <summary>
@@ -279,10 +279,9 @@ namespace EVDEVAN.Core
         {
             var returnValue = target.ToString();
             // ToString names a field only when the value matches a single member. A combined flags
-            // value or an undefined number yields no field. In that case fieldInfo is null and
-            // GetCustomAttribute throws.
+            // value or an undefined number yields no field, and keeps the ToString text.
             var fieldInfo = target.GetType().GetField(returnValue);
-            var descriptionAttribute = (DescriptionAttribute) Attribute.GetCustomAttribute(fieldInfo, typeof (DescriptionAttribute));
+            var descriptionAttribute = fieldInfo == null ? null : (DescriptionAttribute) Attribute.GetCustomAttribute(fieldInfo, typeof (DescriptionAttribute));
 
             // Members without a DescriptionAttribute fall back to their member name.
             if (descriptionAttribute != null)

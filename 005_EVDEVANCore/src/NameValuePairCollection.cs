@@ -41,11 +41,17 @@ namespace EVDEVAN.Core
 		#endregion
 
 		/// <summary>
-		/// After deserialization the constructors do not run, so the dictionary comparer is the one
-		/// restored with it.
+		/// After deserialization the constructors do not run, so OnDeserialized gives the restored
+		/// dictionary its case-insensitive comparer again.
 		/// </summary>
 		[DataMember (Order=2)]
 		Dictionary<string, string> nvpb_name_value_pairs;
+
+		[OnDeserialized]
+		private void OnDeserialized(StreamingContext context)
+		{
+			nvpb_name_value_pairs = new Dictionary<string, string>(nvpb_name_value_pairs, StringComparer.InvariantCultureIgnoreCase);
+		}
 
 		public NameValuePairCollection()
 		{
@@ -175,7 +181,7 @@ namespace EVDEVAN.Core
 				sb = new StringBuilder();
 				foreach (KeyValuePair<string, string> nvp in this.nvpb_name_value_pairs)
 				{
-					sb.AppendLine(this.Format(nvp.Key, nvp.Value.Replace("/", "/2F")
+					sb.AppendLine(this.Format(nvp.Key, nvp.Value?.Replace("/", "/2F")
 																.Replace(Environment.NewLine, "/0D/0A")
 																.Replace(" ", "/20")));
 				}

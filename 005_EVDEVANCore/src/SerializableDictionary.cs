@@ -145,9 +145,11 @@ namespace EVDEVAN.Core
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 // Whitespace nodes between entries are skipped so the serializers start on an
-                // element.
+                // element; whitespace before the closing tag ends the entries.
                 while (reader.NodeType == XmlNodeType.Whitespace)
                     reader.Read();
+                if (reader.NodeType == XmlNodeType.EndElement)
+                    break;
 
                 TKey key = (TKey)keySerializer.Deserialize(reader);
                 TValue value = (TValue)valueSerializer.Deserialize(reader);

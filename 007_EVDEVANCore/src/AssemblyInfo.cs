@@ -2,6 +2,8 @@ using System;
 using System.Reflection;
 using System.Resources;
 
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
 	internal class AssemblyInfo
@@ -9,7 +11,7 @@ namespace EVDEVAN.Core
 		// Fields
 		private Assembly m_Assembly;
 		private string m_CompanyName;
-		private string m_CompanyPathName = "JALLALIO Worldwide";
+		private string m_CompanyPathName;
 		private string m_ProductName;
 		private string copy_right;
 		private System.Version m_ProductVersion;

@@ -1,3 +1,5 @@
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
     using System;
@@ -8,7 +10,7 @@ namespace EVDEVAN.Core
     {
         private Assembly m_Assembly;
         private string m_CompanyName;
-        private string m_CompanyPathName = "JALLALIO Worldwide";
+        private string m_CompanyPathName;
         private string m_ProductName;
         private string copy_right;
         private System.Version m_ProductVersion;

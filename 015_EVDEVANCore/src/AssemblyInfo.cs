@@ -2,6 +2,8 @@ using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
 	internal class AssemblyInfo
@@ -10,7 +12,7 @@ namespace EVDEVAN.Core
 
 		private string m_CompanyName = null;
 
-		private string m_CompanyPathName = "JALLALIO Worldwide";
+		private string m_CompanyPathName;
 
 		private string m_ProductName = null;
 

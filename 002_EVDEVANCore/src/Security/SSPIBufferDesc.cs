@@ -289,11 +289,11 @@ namespace EVDEVAN.Core.Security
 		/// <param name="count">The number of bytes to copy.  The count should include the offset object size.</param>
 		public unsafe void CopyToBuffer(UInt32 index, UInt32 offset, byte[] the_buffer, UInt32 count)
 		{
-			// When no buffer exists yet at this index, one of count bytes with type 2 is created
-			// first.
+			// When no buffer exists yet at this index, one of offset + count bytes with type 2 is
+			// created first.
 			if (this.get_Buffer(index) == IntPtr.Zero)
 			{
-				Unmanaged.Native.BDAddBuffer(actual, index, count, 2, 0, 0);
+				Unmanaged.Native.BDAddBuffer(actual, index, offset + count, 2, 0, 0);
 			}
 			// The offset shifts both source and destination: with offset 4 and count 3, bytes 4 to
 			// 6 of the_buffer go to bytes 4 to 6 of the buffer, so the array must hold offset +

@@ -48,13 +48,11 @@ namespace EVDEVAN.Core.Security
 		private void OnDispose()
 		{
 			LogTrace.Info(this);
-			// The disposed flag is set even when cleanup was skipped, so a second Dispose does no
-			// native work.
+			// The base class sets disposed once it has released the credential handle.
 			if (!disposed)
 			{
 				OnFinalize();
 			}
-			disposed = true;
 		}
 
 		private unsafe void OnFinalize()

@@ -34,7 +34,7 @@ namespace EVDEVAN.Core.Security
 		private void OnDispose()
 		{
 			LogTrace.Info(this);
-			// Unlike the Negotiate credential, this never sets disposed itself, so it depends on
+			// Like the Negotiate credential, this never sets disposed itself, so it depends on
 			// the base class for repeat-call protection.
 			if (!disposed)
 			{

@@ -2,11 +2,13 @@ using System;
 using System.Reflection;
 using System.Security;
 
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
 	class AssemblyInfo
 	{
-		private string m_CompanyPathName = "JALLALIO Worldwide";
+		private string m_CompanyPathName;
 		private Assembly m_Assembly;
 		private string m_CompanyName;
 		private string copy_right;

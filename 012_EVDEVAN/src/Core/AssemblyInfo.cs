@@ -1,6 +1,8 @@
 using System;
 
 
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
 	internal class AssemblyInfo
@@ -146,7 +148,7 @@ namespace EVDEVAN.Core
 
 		private System.Reflection.Assembly	m_Assembly;
 		private string						m_CompanyName;
-		private string						m_CompanyPathName = "JALLALIO Worldwide";
+		private string						m_CompanyPathName;
 		private string						m_ProductName;
 		private string						copy_right = null;
 		private Version						m_ProductVersion;

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Reflection;
 
+[assembly: EVDEVAN.Core.AssemblyCompanyPathName("JALLALIO Worldwide")]
+
 namespace EVDEVAN.Core
 {
 	/// <summary>
@@ -11,7 +13,7 @@ namespace EVDEVAN.Core
 	{
 		private Assembly m_Assembly;
 		private string m_CompanyName;
-		private string m_CompanyPathName = "JALLALIO Worldwide";
+		private string m_CompanyPathName;
 		private string m_ProductName;
 		private string copy_right;
 		private Version m_ProductVersion;
