@@ -87,8 +87,13 @@ namespace EVDEVAN.Tests
                 buttons.SetReturnResultOk(ok, true);
                 buttons.SetInvokeContainerValidation(ok, true);
                 Assert.Equal(DialogResult.None, ok.DialogResult);
+                var cancel = new Button();
+                form.Controls.Add(cancel);
+                buttons.SetReturnResultOk(cancel, false);
                 form.Show();
 
+                cancel.PerformClick();
+                Assert.Equal(DialogResult.None, form.DialogResult);
                 ok.PerformClick();
                 Assert.Equal(DialogResult.None, form.DialogResult);
                 check.Checked = true;

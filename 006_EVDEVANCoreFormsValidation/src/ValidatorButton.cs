@@ -148,7 +148,7 @@ namespace EVDEVAN.Core.Forms.Validation
         
         /// <summary>
         /// Returns false only when container validation was requested and either the container
-        /// failed or ReturnResultOk is off.
+        /// failed or ReturnResultOk is off. The result is OK only for a button with ReturnResultOk on.
         /// </summary>
         public override bool ValidateOnLeave(ValidatorProperties vp)
         {
@@ -164,7 +164,7 @@ namespace EVDEVAN.Core.Forms.Validation
                 else
                     toReturn = false;
             }
-            else
+            else if (vp.DoReturnResultOk)
                 result = DialogResult.OK;
 
             // Only a button placed directly on a Form sets its result; one inside a panel or group

@@ -26,13 +26,14 @@ namespace EVDEVAN.Core.Service
 		private const string AppIdGuid = "AD1C0896-F21B-42be-80E3-A31D0F031CEE";
 		public const string InterfaceGuid = "5C10AA8E-4A8F-464f-8882-2B95DA4A993E";
 		/// <summary>
-		/// Each cache stays null until its first query and is then reused; Open does not clear
-		/// these caches.
+		/// Each cache stays null until its first query and is then reused; Open clears these
+		/// caches.
 		/// </summary>
 		private SCApi.SERVICE_DESCRIPTION? scu_service_description = null;
 		private SCApi.SERVICE_FAILURE_ACTIONS? scu_service_failure_actions = null;
 		private string[] scu_service_depends_on;
 		private ServiceController scu_service_controller;
+		private SafeHandle scu_service_handle;
 		private string scu_service_password;
 		private SCInterop scu_interop;
 		private bool scu_service_config_is_dirty;
@@ -50,6 +51,8 @@ namespace EVDEVAN.Core.Service
 			}
 			set
 			{
+				// The config is loaded first, so loading it later does not overwrite this list.
+				this.GetServiceConfig();
 				this.scu_service_depends_on = value;
 				this.IsConfigDirty = true;
 			}
@@ -63,7 +66,12 @@ namespace EVDEVAN.Core.Service
 				{
 					return IntPtr.Zero;
 				}
-				return this.scu_service_controller.ServiceHandle.DangerousGetHandle();
+				// The safe handle is kept, so it is not finalized while its raw handle is in use.
+				if (this.scu_service_handle == null)
+				{
+					this.scu_service_handle = this.scu_service_controller.ServiceHandle;
+				}
+				return this.scu_service_handle.DangerousGetHandle();
 			}
 		}
 
@@ -396,14 +404,22 @@ namespace EVDEVAN.Core.Service
 
 		public void Open(string serviceName, string machineName)
 		{
-			// The previous controller and SCInterop are not disposed or reset; SCInterop keeps the
-			// earlier handle.
-			this.scu_service_controller = new ServiceController(serviceName, machineName);
+			Open(new ServiceController(serviceName, machineName));
 		}
 
 		public void Open(ServiceController serviceController)
 		{
+			// The previous controller is disposed, and its handle, SCInterop and caches are dropped.
+			if (this.scu_service_controller != null)
+			{
+				this.scu_service_controller.Dispose();
+			}
 			this.scu_service_controller = serviceController;
+			this.scu_service_handle = null;
+			this.scu_interop = null;
+			this.scu_query_service_config = null;
+			this.scu_service_description = null;
+			this.scu_service_failure_actions = null;
 		}
 
 		/// <summary>

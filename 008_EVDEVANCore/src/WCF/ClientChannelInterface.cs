@@ -106,10 +106,10 @@ namespace EVDEVAN.Core.WCF
                 }
                 catch (Exception ex)
                 {
+                    // Only logged: on the pool thread no caller could catch it, and the process
+                    // would end.
                     string e_string = "Exception in async completion handler " + completionHandler.ToString();
                     LogTrace.Warn(this, e_string, ex);
-                    // This rethrow happens on the pool thread, where no caller can catch it.
-                    throw new Exception(e_string, ex);
                 }
             };
             begin.BeginInvoke(callback, this);
