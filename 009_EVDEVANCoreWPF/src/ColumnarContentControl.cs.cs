@@ -97,14 +97,13 @@ namespace EVDEVAN.Core.WPF
                 ccc_content_panel = (Panel)GetTemplateChild("PART_ContentColumnPanel");
                 
                 if(ccc_children_to_add.Count != 0) {
-                    try {
-                        // The loop has no exit condition of its own. It ends when Dequeue throws
-                        // InvalidOperationException on the empty queue, and the empty catch
-                        // absorbs that.
-                        while(true) {
+                    // Without the content panel part the elements stay queued. An element that
+                    // cannot be added is skipped, and the rest are still added.
+                    while(ccc_content_panel != null && ccc_children_to_add.Count != 0) {
+                        try {
                             Add(ccc_children_to_add.Dequeue());
+                        } catch(Exception) {
                         }
-                    } catch(Exception) {
                     }
                 }
             }
@@ -144,12 +143,15 @@ namespace EVDEVAN.Core.WPF
         {
             lock (this)
             {
-                // Before the template is applied this does nothing. An element still in the queue
-                // stays there and is added once the template is applied.
+                // Before the template is applied the element is taken out of the queue instead.
                 if (ccc_content_panel != null)
                 {
                     ccc_content_panel.Children.Remove(fe);
                     ccc_items.Remove(fe);
+                }
+                else
+                {
+                    ccc_children_to_add = new Queue<FrameworkElement>(ccc_children_to_add.Where(c => c != fe));
                 }
             }
         }

@@ -100,9 +100,9 @@ namespace EVDEVAN.Core.WPF
     }
     public void AddToColumn(FrameworkElement item, int contentColumnIndex)
     {
-      if (contentColumnIndex > ContentColumns.Count)
+      if (contentColumnIndex >= ContentColumns.Count)
       {
-        throw new ArgumentException("Max value is " + ContentColumns.Count.ToString(), "contentColumnIndex");
+        throw new ArgumentException("Max value is " + (ContentColumns.Count - 1).ToString(), "contentColumnIndex");
       }
       AddToColumn(item, (ColumnarContentControl)ContentColumns[contentColumnIndex]);
     }
@@ -139,9 +139,9 @@ namespace EVDEVAN.Core.WPF
     }
     public void RemoveFromColumn(FrameworkElement item, int contentColumnIndex)
     {
-      if (contentColumnIndex > ContentColumns.Count)
+      if (contentColumnIndex >= ContentColumns.Count)
       {
-        throw new ArgumentException("Max value is " + ContentColumns.Count.ToString(), "contentColumnIndex");
+        throw new ArgumentException("Max value is " + (ContentColumns.Count - 1).ToString(), "contentColumnIndex");
       }
       RemoveFromColumn(item, (ColumnarContentControl)ContentColumns[contentColumnIndex]);
     }

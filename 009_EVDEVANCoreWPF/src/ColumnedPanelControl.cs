@@ -264,9 +264,13 @@ namespace EVDEVAN.Core.WPF
         {
             ColumnedPanelControl panel = (ColumnedPanelControl)obj;
             panel.cpc_columns_changed = true;
-            // The new columns are picked up the next time OnApplyTemplate runs.
+            // The new columns are picked up by OnApplyTemplate, run again directly once the
+            // template exists, since ApplyTemplate then does not call it.
             panel.cpc_waiting_columns = (ColumnarControlCollection)e.NewValue;
-            panel.ApplyTemplate();
+            if (panel.cpc_template_applied)
+                panel.OnApplyTemplate();
+            else
+                panel.ApplyTemplate();
         }
 
         /// <summary>
@@ -289,9 +293,11 @@ namespace EVDEVAN.Core.WPF
                     SortColumn(contentColumn, sortOrder);
             else
             {   // by connection
-                // Assumes at least one content column. With none the index is -1 and this throws.
+                // Assumes at least one content column. With none the index is -1 and this throws;
+                // a single column has no column to its left.
                 SortColumn(ContentColumns[ContentColumns.Length - 1], sortOrder);
-                SortConnectedFrom(ContentColumns[ContentColumns.Length - 1], sortOrder);
+                if (ContentColumns.Length > 1)
+                    SortConnectedFrom(ContentColumns[ContentColumns.Length - 1], sortOrder);
             }
         }
 
@@ -317,6 +323,9 @@ namespace EVDEVAN.Core.WPF
 
                 foreach (ConnectableNode tmp in nodes)
                 {
+                    // A node connected into several nodes of this column is placed at the first.
+                    if (new_elements.Contains(tmp))
+                        continue;
                     new_elements.Add(tmp);
                     // Whatever stays in children afterwards had no connection to this column.
                     children.Remove(tmp);

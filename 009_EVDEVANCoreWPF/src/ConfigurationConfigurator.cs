@@ -231,6 +231,8 @@ namespace EVDEVAN.Core.WPF
 
         private void FixUp()
         {
+            if (this.TargetApplicationInfo == null)
+                this.TargetApplicationInfo = new TargetApplicationInfo();
             if (this.ConfigurationSetMembers == null)
                 this.ConfigurationSetMembers = new ConfigurationSetMembers();
             if (this.Protocols == null)

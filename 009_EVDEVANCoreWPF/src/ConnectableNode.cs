@@ -450,9 +450,11 @@ namespace EVDEVAN.Core.WPF
 		protected override void OnDragEnter(DragEventArgs e)
 		{
 			Console.Write(this.Content.ToString() + " - OnDragEnter");
-			// A link may only point to a node in a later column. Dropping onto the same or an
-			// earlier column is refused, and so is dropping onto a node whose drop pad is hidden.
-			if (ContainingColumn.ContentColumnIndex <= ((ConnectableNode) e.Data.GetData(System.Windows.DataFormats.Serializable)).ContainingColumn.ContentColumnIndex)
+			// A link may only point to a node in a later column. Dropping data that is not a node,
+			// or onto the same or an earlier column, is refused, and so is dropping onto a node
+			// whose drop pad is hidden.
+			if (!(e.Data.GetData(System.Windows.DataFormats.Serializable) is ConnectableNode dragged_node) ||
+				ContainingColumn.ContentColumnIndex <= dragged_node.ContainingColumn.ContentColumnIndex)
 			{
 				cn_drag_drop_effect = DragDropEffects.None;
 			}

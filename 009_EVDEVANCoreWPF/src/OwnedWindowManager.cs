@@ -30,7 +30,9 @@ namespace EVDEVAN.Core.WPF {
         }
 
         public new bool Contains(IOwnedWindow ownedWindow) {
-            return base.Contains(ownedWindow);
+            lock (this) {
+                return base.Contains(ownedWindow);
+            }
         }
 
         public new void Remove(IOwnedWindow ownedWindow) {

@@ -192,22 +192,22 @@ namespace EVDEVAN.Core.WPF
         }
 
         /// <summary>
-        /// Opens the shared connection only when it is closed, and the finally block restores that
-        /// state even if GetSchema throws. The database counts as existing when the name
-        /// restriction matches exactly one row.
+        /// Runs on a connection of its own, since it runs on a worker thread while the shared one
+        /// may be replaced or used by another check; the finally block closes it even if GetSchema
+        /// throws. The database counts as existing when the name restriction matches exactly one row.
         /// </summary>
         private bool DatabaseExists(string databaseName)
         {
-            bool orig_open = Connection.State == ConnectionState.Open;
+            SqlConnection connection = new SqlConnection(ConnectionString);
             DataTable lv_dbs;
             try
             {
-                if (!orig_open) Connection.Open();
-                lv_dbs = Connection.GetSchema(SqlClientMetaDataCollectionNames.Databases, new string[] { databaseName });
+                connection.Open();
+                lv_dbs = connection.GetSchema(SqlClientMetaDataCollectionNames.Databases, new string[] { databaseName });
             }
             finally
             {
-                if (!orig_open) Connection.Close();
+                connection.Close();
             }
             return lv_dbs.Rows.Count == 1;
         }

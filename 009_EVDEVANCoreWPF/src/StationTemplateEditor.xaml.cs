@@ -113,7 +113,9 @@ namespace EVDEVAN.Core.WPF
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Clears any modified flag raised while the dialog was being set up.
+            // The preview skipped while the dialog was being set up is generated now, and any
+            // modified flag raised meanwhile is cleared.
+            UpdateSamples();
             ste_is_modified = false;
         }
         private void SaveCommandCanExecute(object target, CanExecuteRoutedEventArgs e)
@@ -264,20 +266,19 @@ namespace EVDEVAN.Core.WPF
         }
 
         /// <summary>
-        /// Called when the Template Base box loses focus, regenerating the samples if
-        /// the value has changed.
+        /// Called when the Template Base box loses focus, regenerating the samples.
         /// </summary>
         /// <param name="sender">The object raising the event (i.e. TextBox).</param>
         /// <param name="e">The event arguments (i.e. RoutedEventArgs).</param>
         private void tb_TemplateBase_LostFocus(object sender, RoutedEventArgs e)
         {
-            // The text is compared with the value captured at open, not with the previous edit.
-            // Once set, the modified flag stays set.
+            // The text is compared with the value captured at open, not with the previous edit,
+            // so the samples are regenerated either way. Once set, the modified flag stays set.
             if (ste_template_original != tb_TemplateBase.Text)
             {
                 ste_is_modified = true;
-                UpdateSamples();
             }
+            UpdateSamples();
         }
 
         /// <summary>

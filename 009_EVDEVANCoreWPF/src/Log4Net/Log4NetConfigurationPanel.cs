@@ -565,8 +565,9 @@ namespace EVDEVAN.Core.WPF.Log4Net
     public void SetBindingItem(object bindingItem)
     {
       // Any other type throws InvalidCastException. Commands become ready here only if the panel
-      // has already loaded.
+      // has already loaded. The SMTP server is read again from the new item.
       l4ncp_configuration_item = (Log4NetConfiguration)bindingItem;      
+      l4ncp_smtp_server = null;
       this.DataContext = this;
       l4ncp_commanding_is_ready = l4ncp_is_loaded;
     }

@@ -333,6 +333,10 @@ using System.Windows.Media.Animation;
                                                                                                                 , this.MachineName
                                                                                                                 , true
                                                                                                                 );
+                // As in StartStopService, a fresh instance is opened on this service first.
+                if (scUtil.Handle == IntPtr.Zero) {
+                    scUtil.Open(this.ServiceName, MachineName);
+                }
             }
             catch ( System.Exception ex) {
                 this.PartialHelper.SetException( ex, "Exception opening service on machine " + this.MachineName);

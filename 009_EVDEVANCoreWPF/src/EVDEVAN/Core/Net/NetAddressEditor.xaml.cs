@@ -457,15 +457,15 @@ namespace EVDEVAN.Core.Net
                 {
                     acceptAddress = MessageBox.Show("Entered FQDN does not resolve to an IP address.  -  Accept the entered address?", "DNS Resolution Failed", MessageBoxButton.YesNo) == MessageBoxResult.Yes;
                 }
-                else if (ResolveAction == NetAddressConfig.ResolveAction_Type.USE_IPV4 || ResolveAction == NetAddressConfig.ResolveAction_Type.USE_IPV6)
+                else if (NullableBool.IsTrue(rb_UseIPv4.IsChecked) || NullableBool.IsTrue(rb_UseIPv6.IsChecked))
                 {
                     // Only USE_IPV4 and USE_IPV6 demand an address of a given family. The other
-                    // actions accept any non-empty result. The check reads the action already
-                    // stored in Configuration; the radio selection is written back only after
-                    // acceptance, below.
+                    // actions accept any non-empty result. The check reads the radio selection
+                    // being saved; it is written back to Configuration only after acceptance,
+                    // below.
                     EnumedIPAddress enumedEntry = new EnumedIPAddress(fqdnEntry);
 
-                    if (ResolveAction == NetAddressConfig.ResolveAction_Type.USE_IPV4)
+                    if (NullableBool.IsTrue(rb_UseIPv4.IsChecked))
                     {
                         if (! enumedEntry.GetNextIPv4Address(out resolvedAddress))
                         {
