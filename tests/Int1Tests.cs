@@ -107,6 +107,13 @@ namespace EVDEVAN.Tests
             Assert.Matches("^1B-0B-..-20-0F-1B-0B-..-65-0F-1B-0B-..-29-0F-", bytes);
             // the text, then erase to end of line
             Assert.EndsWith("-48-45-4C-4C-4F-1B-62", bytes);
+
+            // in scroll mode, at column 0, a spacing of one line below the default of three scrolls nothing
+            var scrolling = new UtsStation();
+            scrolling.SetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 6, 0x05);
+            scrolling.SetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 7, 0x03);
+            scrolling.FromHost(0x81, 0xA1, 0x82, 0x90);
+            Assert.Empty(scrolling.ToClient);
         }
 
         [Fact]
@@ -124,6 +131,10 @@ namespace EVDEVAN.Tests
             station.FromHost(0x8A, 0x22, 0x09, 0x10, 0x82, 0x90);
             Assert.Equal(0x10, station.GetZPValue(DeviceDefs.ZoneType_Type.ZT_DISPLAY, 9));
 
+            // a device parameter written: its length counts the parameter number
+            station.FromHost(0xD9, 0x02, 0x00, 0x07, 0x82, 0x90);
+            Assert.Equal(new byte[] { 0x07 }, station.ConvDevice.GetDPParam(0));
+
             // READP of the same parameter: the host gets it back
             station.FromHost(0x89, 0x21, 0x09, 0x82, 0x90);
             string reply = BitConverter.ToString(DtpxSession.Bytes(station.Output));
@@ -132,6 +143,9 @@ namespace EVDEVAN.Tests
             // a busy device, reported from the station itself: status class, media error, the device
             ((IInt1Station)station).Assembler.ProcessAuxStatus(DeviceDefs.AuxStatus_Type.IC_UTS_DVC_BUSY, true);
             Assert.EndsWith("-34-40-08-03-01-95-90", BitConverter.ToString(station.SentToHost()));
+            // a ready station reports for its current device
+            ((IInt1Station)station).Assembler.ProcessAuxStatus(DeviceDefs.AuxStatus_Type.IC_UTS_DVC_READY, true);
+            Assert.Contains("-34-40-", BitConverter.ToString(station.SentToHost()));
             // the same from the terminal, for a device the host addressed by category and index
             station.ConvDevice.db_used_di = true;
             ((IInt1Station)station).Assembler.ProcessClientInput(new UTSClientMessage(new byte[0], false, false, false) { AuxStatus = DeviceDefs.AuxStatus_Type.IC_UTS_DVC_BUSY, Did = 0x70 });

@@ -190,8 +190,10 @@ namespace EVDEVAN.Tests
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             var listener = (EchoListener)ListenerBase.Create(typeof(EchoListener), "test", new NetAddressConfig(port) { Address = "127.0.0.1" }, null);
+            // a start that fails while the port is taken is tried again by the next one
+            Assert.Throws<ApplicationException>(() => listener.Start(true));
+            probe.Stop();
             listener.Start(true);
             Assert.Equal(ListenerBase.ListenerState.Started, listener.CurrentState);
             for (int i = 0; i < 2; i++)
@@ -203,6 +205,9 @@ namespace EVDEVAN.Tests
             listener.Stop(true);
             Assert.Equal(ListenerBase.ListenerState.Stopped, listener.CurrentState);
             Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, port));
+            // listeners with an allocated port sort above those without
+            Assert.Equal(1, listener.CompareTo(new EchoListener("unallocated", new NetAddressConfig(0), null)));
+            Assert.Equal(0, listener.CompareTo(listener));
         }
     }
 }

@@ -367,18 +367,17 @@ namespace EVDEVAN.Protocol.Listeners
         ///</returns>
         public int CompareTo(System.Object obj)
         {
-            // Only a zero port on obj is examined: if obj's port is 0 this returns 0 or -1,
-            // otherwise always 1, even when both ports are equal and non-zero. obj must be a
-            // ListenerBase or the cast throws.
+            // An allocated (non-zero) port sorts above a zero port; two zero or two allocated
+            // ports are equal. obj must be a ListenerBase or the cast throws.
             if (((ListenerBase)obj).ListenPort == 0)
             {
                 if (this.ListenPort == 0)
                     return 0;
                 else
-                    return -1;
+                    return 1;
             }
 
-            return 1;
+            return this.ListenPort == 0 ? -1 : 0;
         }
 
         /// <summary>
@@ -562,9 +561,8 @@ namespace EVDEVAN.Protocol.Listeners
                         ip_list.Add(Interface.IPAddress);
                     }
 
-                    // The list is assigned before sockets are registered, so after a failure it
-                    // stays non-null and a later Start takes the already-started branch until Stop
-                    // clears it.
+                    // The list is assigned before sockets are registered; a failure closes its
+                    // sockets and clears it again, so a later Start tries once more.
                     lb_socket_list = new List<ListenerSocket>(ip_list.Count);
 
                     try
@@ -588,9 +586,18 @@ namespace EVDEVAN.Protocol.Listeners
                               throw new ApplicationException("Cannot start listener " + my_name);
                           }
                     }
+                    catch (ApplicationException)
+                    {
+                          lb_socket_list.ForEach(socket => socket.Close());
+                          lb_socket_list = null;
+                          throw;
+                    }
                     catch (SocketException error)
                     {
                           string err_string;
+
+                          lb_socket_list.ForEach(socket => socket.Close());
+                          lb_socket_list = null;
 
                           err_string = String.Format(
                               "Listener start failed - Bind/Listen/BeginAccept failed " +

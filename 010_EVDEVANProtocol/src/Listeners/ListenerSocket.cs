@@ -191,7 +191,8 @@ namespace EVDEVAN.Protocol.Listeners
             catch (ObjectDisposedException)
             {
                 LogTrace.Alert(this, "Listen/BeginAccept shutdown due to closed socket");
-                if (Interlocked.Decrement(ref ls_queued_accept_count) == 0)
+                // The count was already lowered for the finished accept.
+                if (ls_queued_accept_count == 0)
                 {
                     this.Close();
                     ls_listener.OnSocketFailure(this);
@@ -201,7 +202,8 @@ namespace EVDEVAN.Protocol.Listeners
             catch (SocketException socket_ex)
             {
                 LogTrace.Alert(this, "Listen/BeginAccept failed WSAError = {0}", socket_ex.ErrorCode);
-                if (Interlocked.Decrement(ref ls_queued_accept_count) == 0)
+                // The count was already lowered for the finished accept.
+                if (ls_queued_accept_count == 0)
                 {
                     this.Close();
                     ls_listener.OnSocketFailure(this);

@@ -266,9 +266,9 @@ namespace EVDEVAN.Protocol.Emulation.UTS
             // Debug 
 		    Int1Parser.LogTrace.Trace(this,"Entered Explict/Spacing/Input/ForceUp/InsertAux/InFront: {0}/{1}/{2}/{3}/{4}/{5}",Parser.HadExplictSpacing, space_num,input_scroll, force_roll_up, insert_aux_sequence, queue_in_front);
             // Spacing given at column 0 already starts on a fresh line, so one default step is
-            // taken off. The byte can wrap if the explicit spacing is below the default.
+            // taken off; an explicit spacing below the default then scrolls nothing.
             if (Parser.CurrentCol == 0 && Parser.HadExplictSpacing == true)
-                space_num -= Parser.DefaultSpacing;
+                space_num = (byte)(space_num > Parser.DefaultSpacing ? space_num - Parser.DefaultSpacing : 0);
 
             /* position the cursor for scrolling */
             Parser.CurrentRow = Parser.ZoneInsertRow;

@@ -334,7 +334,9 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 			LogTrace.Trace (this, "Entered Internal/Status: {0}/{1}", is_internal, (int) aux_status);
 
 			// For external status the device is chosen from the client message DID. It falls back
-			// to the current device when the DID is the deselect value or unknown.
+			// to the current device when the DID is the deselect value or unknown, and internal
+			// status is for the current device.
+			the_device = this.CurrentDevice;
 			if (!is_internal)
 			{
 				if (i1_cim.Did == UTSCodes.UTS_deselect_did)

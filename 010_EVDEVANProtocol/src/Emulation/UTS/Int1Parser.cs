@@ -804,7 +804,8 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 
         private void ProcessDPWrtP(byte bytes_provided, byte dp_num, DeviceBase device)
         {
-            byte[] dp_bytes = new byte[bytes_provided];
+            // bytes_provided counts the parameter number too.
+            byte[] dp_bytes = new byte[bytes_provided - 1];
             byte offset = 0;
             while (offset < bytes_provided - 1)
             {
