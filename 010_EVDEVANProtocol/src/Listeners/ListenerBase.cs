@@ -588,7 +588,8 @@ namespace EVDEVAN.Protocol.Listeners
                     }
                     catch (ApplicationException)
                     {
-                          lb_socket_list.ForEach(socket => socket.Close());
+                          foreach (ListenerSocket socket in lb_socket_list)
+                              socket.Close();
                           lb_socket_list = null;
                           throw;
                     }
@@ -596,7 +597,8 @@ namespace EVDEVAN.Protocol.Listeners
                     {
                           string err_string;
 
-                          lb_socket_list.ForEach(socket => socket.Close());
+                          foreach (ListenerSocket socket in lb_socket_list)
+                              socket.Close();
                           lb_socket_list = null;
 
                           err_string = String.Format(
