@@ -148,7 +148,8 @@ namespace EVDEVAN.Core.Forms.Validation
         
         /// <summary>
         /// Returns false only when container validation was requested and either the container
-        /// failed or ReturnResultOk is off. The result is OK only for a button with ReturnResultOk on.
+        /// failed or ReturnResultOk is off. The result is OK only for a button with ReturnResultOk
+        /// on.
         /// </summary>
         public override bool ValidateOnLeave(ValidatorProperties vp)
         {
