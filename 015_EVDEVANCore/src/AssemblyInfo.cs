@@ -138,8 +138,7 @@ namespace EVDEVAN.Core
 		{
 			get
 			{
-				DateTime lastWriteTime = System.IO.File.GetLastWriteTime(this.m_Assembly.Location);
-				return lastWriteTime;
+				return System.IO.File.GetLastWriteTime(this.m_Assembly.Location);
 			}
 		}
 

@@ -66,17 +66,17 @@ namespace EVDEVAN.Core.Service
 
 		private ObservableDictionary<string, string> SetInitialValues()
 		{
-            ObservableDictionary<string, string> strs = new ObservableDictionary<string, string>();
+            ObservableDictionary<string, string> initialValues = new ObservableDictionary<string, string>();
             // Only these keys exist by default; the indexer cannot reach any other key.
-            strs.Add("ActiveConfigurationSetName", "*None*");
-            strs.Add("InstanceName", "");
-            strs.Add("MachineName", null);
-            strs.Add("ServerDescription", null);
-            strs.Add("ServiceAccount", "LocalSystem");
-            strs.Add("ServiceName", null);
-            strs.Add("StartupConfigurationSetName", "*None*");
+            initialValues.Add("ActiveConfigurationSetName", "*None*");
+            initialValues.Add("InstanceName", "");
+            initialValues.Add("MachineName", null);
+            initialValues.Add("ServerDescription", null);
+            initialValues.Add("ServiceAccount", "LocalSystem");
+            initialValues.Add("ServiceName", null);
+            initialValues.Add("StartupConfigurationSetName", "*None*");
 
-            return strs;
+            return initialValues;
 		}
     }
 }
