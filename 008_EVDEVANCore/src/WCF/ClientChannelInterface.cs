@@ -88,11 +88,11 @@ namespace EVDEVAN.Core.WCF
 
                 // Delegate.BeginInvoke always hands the callback an AsyncResult. That is how the
                 // original delegate is recovered here to call EndInvoke.
-                AsyncResult result2 = (AsyncResult)result;
+                AsyncResult asyncResult = (AsyncResult)result;
                 Exception exception = null;
                 try
                 {
-                    ((BeginDelegate)(result2.AsyncDelegate)).EndInvoke(result);
+                    ((BeginDelegate)asyncResult.AsyncDelegate).EndInvoke(result);
                 }
                 catch (Exception ex)
                 {
@@ -108,8 +108,7 @@ namespace EVDEVAN.Core.WCF
                 {
                     // Only logged: on the pool thread no caller could catch it, and the process
                     // would end.
-                    string e_string = "Exception in async completion handler " + completionHandler.ToString();
-                    LogTrace.Warn(this, e_string, ex);
+                    LogTrace.Warn(this, "Exception in async completion handler " + completionHandler.ToString(), ex);
                 }
             };
             begin.BeginInvoke(callback, this);

@@ -118,8 +118,7 @@ namespace EVDEVAN.Core.WCF
 
         public static FaultException<WCFFault> CreateFaultException(Exception ex, String reason)
         {
-            WCFFault wfault = new WCFFault(ex);
-            return new FaultException<WCFFault>(wfault, reason);
+            return new FaultException<WCFFault>(new WCFFault(ex), reason);
         }
 
         /// <summary>
