@@ -251,8 +251,7 @@ namespace EVDEVAN.Core
         {
             // Counts every defined member. Aliases with the same numeric value are counted
             // separately.
-            Int32 result = Enum.GetValues(enumType).Length;
-            return result;
+            return Enum.GetValues(enumType).Length;
         }
 
         /// <summary>
@@ -266,8 +265,7 @@ namespace EVDEVAN.Core
             // The cast to Int32[] only succeeds for enums whose underlying type is Int32. Values
             // come back sorted by unsigned magnitude, not declaration order. Example: { A = 5, B =
             // 1 } gives 1. An enum with no members throws IndexOutOfRangeException.
-            var result = ((Int32[]) Enum.GetValues(enumType))[0];
-            return result;
+            return ((Int32[]) Enum.GetValues(enumType))[0];
         }
 
         /// <summary>
@@ -300,11 +298,10 @@ namespace EVDEVAN.Core
         public static int GetLastValue(this Enum target)
         {
             var enumType = target.GetType();
-            var enumvalues = ((Int32[])Enum.GetValues(enumType));
+            var enumvalues = (Int32[])Enum.GetValues(enumType);
             // This uses the same unsigned ordering as GetFirstValue, so a negative member sorts
             // after all positive ones.
-            int result = enumvalues[enumvalues.Length - 1];
-            return result;
+            return enumvalues[enumvalues.Length - 1];
         }
 
         /// <summary>
@@ -314,11 +311,9 @@ namespace EVDEVAN.Core
         /// <param name="value">The bool? to convert to enum.</param>
         public static void FromNullableBool(ref this TriStateEnum target, bool? value)
         {
-            const bool isTrue = true;
-
             if (value.HasValue)
             {
-                if (value == isTrue)
+                if (value.Value)
                 {
                     target = TriStateEnum.On;
                     return;
@@ -351,8 +346,7 @@ namespace EVDEVAN.Core
         /// <returns>A converted double.</returns>
         public static Double ToStopwatchTicks(this TimeSpan target)
         {
-            var result = Constants.ConvertDateTimeTicksToStopwatchTicks(target.Ticks);
-            return result;
+            return Constants.ConvertDateTimeTicksToStopwatchTicks(target.Ticks);
         }
     }
 }

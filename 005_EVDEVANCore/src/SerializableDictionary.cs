@@ -157,7 +157,7 @@ namespace EVDEVAN.Core
                 // Add throws on a duplicate key, so XML holding the same key twice fails to load.
                 this.Add(key, value);
 
-                LogTrace.Verbose((object)this, "Added Key/Value: {0}/{1}", new object[]{key, value});
+                LogTrace.Verbose(this, "Added Key/Value: {0}/{1}", new object[]{key, value});
             }
 
             reader.ReadEndElement();
