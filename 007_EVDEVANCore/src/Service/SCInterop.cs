@@ -13,10 +13,8 @@ namespace EVDEVAN.Core.Service
 	/// </summary>
 	public class SCInterop
 	{
-		// Fields
 		private IntPtr sci_service_handle;
 
-		// Methods
 		public SCInterop(IntPtr serviceHandle)
 		{
 			// A zero handle is what a failed open returns, so it is refused here rather than at
@@ -45,89 +43,88 @@ namespace EVDEVAN.Core.Service
 		/// </summary>
 		public void ChangeServiceConfig(SCApi.QUERY_SERVICE_CONFIG serviceConfig, string[] dependsOn, string lpPassword)
 		{
-			uint num;
-			this.ChangeServiceConfig(serviceConfig.dwServiceType, serviceConfig.dwStartType, serviceConfig.dwErrorControl, serviceConfig.lpBinaryPathName, serviceConfig.lpLoadOrderGroup, out num, dependsOn, serviceConfig.lpServiceStartName, lpPassword, serviceConfig.lpDisplayName);
+			uint tagId;
+			this.ChangeServiceConfig(serviceConfig.dwServiceType, serviceConfig.dwStartType, serviceConfig.dwErrorControl, serviceConfig.lpBinaryPathName, serviceConfig.lpLoadOrderGroup, out tagId, dependsOn, serviceConfig.lpServiceStartName, lpPassword, serviceConfig.lpDisplayName);
 		}
 
 		public static IntPtr OpenSCManager(string machineName, string databaseName, SCApi.ServiceControlAccessRights desiredAccess)
 		{
-			IntPtr ptr = SCApi.ApiOpenSCManager(machineName, databaseName, desiredAccess);
-			if (ptr == IntPtr.Zero)
+			IntPtr managerHandle = SCApi.ApiOpenSCManager(machineName, databaseName, desiredAccess);
+			if (managerHandle == IntPtr.Zero)
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error(), "Could not open Service Control Manager");
 			}
-			return ptr;
+			return managerHandle;
 		}
 
 		public static IntPtr OpenService(IntPtr managerHandle, string serviceName, SCApi.ServiceAccessRights desiredAccess)
 		{
-			IntPtr ptr = SCApi.ApiOpenService(managerHandle, serviceName, desiredAccess);
-			if (ptr == IntPtr.Zero)
+			IntPtr serviceHandle = SCApi.ApiOpenService(managerHandle, serviceName, desiredAccess);
+			if (serviceHandle == IntPtr.Zero)
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error(), "Could not open the requested service");
 			}
-			return ptr;
+			return serviceHandle;
 		}
 
 		public SCApi.QUERY_SERVICE_CONFIG QueryServiceConfig(out string[] dependsOn)
 		{
-			IntPtr zero;
-			SCApi.QUERY_SERVICE_CONFIG query_service_config2;
-			int num2;
+			IntPtr buffer;
+			SCApi.QUERY_SERVICE_CONFIG query_service_config;
+			int bytesNeeded;
 			// The first call has a zero-length buffer and is expected to fail; it is made only to
-			// learn the required size in num2.
-			SCApi.ApiQueryServiceConfig(this.sci_service_handle, IntPtr.Zero, 0, out num2);
-			zero = Marshal.AllocHGlobal(num2);
+			// learn the required size in bytesNeeded.
+			SCApi.ApiQueryServiceConfig(this.sci_service_handle, IntPtr.Zero, 0, out bytesNeeded);
+			buffer = Marshal.AllocHGlobal(bytesNeeded);
 			try
 			{
-				if (!SCApi.ApiQueryServiceConfig(this.sci_service_handle, zero, num2, out num2))
+				if (!SCApi.ApiQueryServiceConfig(this.sci_service_handle, buffer, bytesNeeded, out bytesNeeded))
 				{
 					throw new Win32Exception(Marshal.GetLastWin32Error(), "QueryServiceConfig failed");
 				}
 				// Copied into a managed struct before the finally block frees the buffer, since
 				// the native memory is gone after that.
-				query_service_config2 = (SCApi.QUERY_SERVICE_CONFIG)Marshal.PtrToStructure(zero, typeof(SCApi.QUERY_SERVICE_CONFIG));
+				query_service_config = (SCApi.QUERY_SERVICE_CONFIG)Marshal.PtrToStructure(buffer, typeof(SCApi.QUERY_SERVICE_CONFIG));
 				MarshalMultiString adapter = new MarshalMultiString();
 				// Dependencies are a native multi-string, so they need their own marshaler. This
 				// has to happen while the buffer is still allocated.
-				dependsOn = (string[])adapter.MarshalNativeToManaged(query_service_config2.lpDependencies);
+				dependsOn = (string[])adapter.MarshalNativeToManaged(query_service_config.lpDependencies);
 			}
 			finally
 			{
-				Marshal.FreeHGlobal(zero);
+				Marshal.FreeHGlobal(buffer);
 			}
-			return query_service_config2;
+			return query_service_config;
 		}
 
 		public object QueryServiceConfig2(SCApi.ServiceConfig2InfoLevel dwInfoLevel)
 		{
-			IntPtr ptr;
-			int num;
+			IntPtr buffer;
+			int bytesNeeded;
 			// Same two-step size query as QueryServiceConfig. Here the buffer is not freed, and
 			// for unknown levels the raw pointer itself is returned.
-			SCApi.ApiQueryServiceConfig2(this.sci_service_handle, dwInfoLevel, IntPtr.Zero, 0, out num);
-			ptr = Marshal.AllocHGlobal(num);
-			if (!SCApi.ApiQueryServiceConfig2(this.sci_service_handle, dwInfoLevel, ptr, num, out num))
+			SCApi.ApiQueryServiceConfig2(this.sci_service_handle, dwInfoLevel, IntPtr.Zero, 0, out bytesNeeded);
+			buffer = Marshal.AllocHGlobal(bytesNeeded);
+			if (!SCApi.ApiQueryServiceConfig2(this.sci_service_handle, dwInfoLevel, buffer, bytesNeeded, out bytesNeeded))
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error(), "QueryServiceConfig2 failed");
 			}
-			object obj2;
-			SCApi.ServiceConfig2InfoLevel level = dwInfoLevel;
-			switch (level)
+			object config;
+			switch (dwInfoLevel)
 			{
 				case SCApi.ServiceConfig2InfoLevel.SERVICE_CONFIG_FAILURE_ACTIONS:
-					obj2 = (SCApi.SERVICE_FAILURE_ACTIONS)Marshal.PtrToStructure(ptr, typeof(SCApi.SERVICE_FAILURE_ACTIONS));
+					config = Marshal.PtrToStructure(buffer, typeof(SCApi.SERVICE_FAILURE_ACTIONS));
 					break;
 
 				case SCApi.ServiceConfig2InfoLevel.SERVICE_CONFIG_DESCRIPTION:
-					obj2 = (SCApi.SERVICE_DESCRIPTION)Marshal.PtrToStructure(ptr, typeof(SCApi.SERVICE_DESCRIPTION));
+					config = Marshal.PtrToStructure(buffer, typeof(SCApi.SERVICE_DESCRIPTION));
 					break;
 
 				default:
-					obj2 = ptr;
+					config = buffer;
 					break;
 			}
-			return obj2;
+			return config;
 		}
 
 		internal SCApi.ServiceCurrentStatus QueryServiceStatus()

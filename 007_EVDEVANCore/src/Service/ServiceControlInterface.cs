@@ -853,11 +853,7 @@ namespace EVDEVAN.Core.Service
                                                                         uint port,
                                                                         string serviceName)
         {
-            ServiceControlInterface service_control_interface = null;
-
-            service_control_interface = new ServiceControlInterface(serviceBinding, serviceAddress, port, serviceName);
-
-            return service_control_interface;
+            return new ServiceControlInterface(serviceBinding, serviceAddress, port, serviceName);
         }
 
         public void ImportLicense(License newLicense)
