@@ -132,7 +132,7 @@ namespace EVDEVAN.Core.Security
 					}
 				}
 				//Free the memory
-				Unmanaged.Native.MemFree((void *) this.cred_handle);
+				Unmanaged.Native.MemFree(this.cred_handle);
                 // Nulling the pointer keeps later calls from freeing it again and makes Credential
                 // return null.
                 this.cred_handle = null;

@@ -86,7 +86,7 @@ namespace EVDEVAN.Core.Security
 				}
 				// The string buffers are freed first because the block holding their pointers is
 				// gone after this delete.
-				Module1.delete(sec_winnt_auth_identity_exwPointer);
+				SSPIWrapperCalls.delete(sec_winnt_auth_identity_exwPointer);
 				sspin_cred_data = null;
 			}
 		}

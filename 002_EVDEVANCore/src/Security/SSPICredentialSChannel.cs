@@ -11,7 +11,7 @@ namespace EVDEVAN.Core.Security
 	public class SSPICredentialSChannel : SSPICredential, IDisposable
 	{
 		/// <summary>
-		/// Both native blocks are deleted with Module1.delete in OnFinalize and set to null
+		/// Both native blocks are deleted with SSPIWrapperCalls.delete in OnFinalize and set to null
 		/// afterwards, so a second pass skips them.
 		/// </summary>
 		private unsafe _CERT_CONTEXT **cred_cert_context;
@@ -49,13 +49,13 @@ namespace EVDEVAN.Core.Security
 			_CERT_CONTEXT **cert_contextPointer = cred_cert_context;
 			if (cert_contextPointer != null)
 			{
-				Module1.delete(cert_contextPointer);
+				SSPIWrapperCalls.delete(cert_contextPointer);
 				cred_cert_context = null;
 			}
 			schannelCredPointer = cred_data;
 			if (schannelCredPointer != null)
 			{
-				Module1.delete(schannelCredPointer);
+				SSPIWrapperCalls.delete(schannelCredPointer);
 				cred_data = null;
 			}
 		}

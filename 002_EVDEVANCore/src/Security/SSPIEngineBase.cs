@@ -172,7 +172,7 @@ namespace EVDEVAN.Core.Security
 
 		private void OnDispose()
 		{
-			LogTrace.Verbose(this, "SSPIEngineBase Destructor entered - Disposed: {0}", (object) sspieb_disposed);
+			LogTrace.Verbose(this, "SSPIEngineBase Destructor entered - Disposed: {0}", sspieb_disposed);
 			// The flag makes repeated Dispose calls a no-op, so OnFinalize runs at most once
 			// through this path.
 			if (!sspieb_disposed)
@@ -196,7 +196,7 @@ namespace EVDEVAN.Core.Security
 				{
 					// Both halves of the handle are set to -1 afterwards so a later call on the
 					// same handle cannot pass a stale value to the native side.
-					Module1.fp((SSPIWrapper*)sspieb_actual, phContext);
+					SSPIWrapperCalls.DeleteSecurityContext((SSPIWrapper*)sspieb_actual, phContext);
 				}
 				finally
 				{
@@ -212,7 +212,7 @@ namespace EVDEVAN.Core.Security
 			StringBuilder decorated_text = new StringBuilder(text, 200);
 			// Sample output: "Opening(abc) State/Client: EngineOpen/True  ", with two trailing
 			// spaces kept on purpose.
-			decorated_text.AppendFormat("({2}) State/Client: {0}/{1}  ", (object) EngineState, (object) IsClient, (object) UniqueId);
+			decorated_text.AppendFormat("({2}) State/Client: {0}/{1}  ", EngineState, IsClient, UniqueId);
 			return decorated_text.ToString();
 		}
 
@@ -341,7 +341,7 @@ namespace EVDEVAN.Core.Security
 			{
 				// Queried from the native wrapper on each read, so the value is valid only after
 				// the context has been negotiated.
-				return Module1.fv ((SSPIWrapper*) sspieb_actual);
+				return SSPIWrapperCalls.BlockSize ((SSPIWrapper*) sspieb_actual);
 			}
 		}
 
@@ -481,7 +481,7 @@ namespace EVDEVAN.Core.Security
 		{
 			get
 			{
-				return Module1.ej ((SSPIWrapper*) sspieb_actual);
+				return SSPIWrapperCalls.HeaderSize ((SSPIWrapper*) sspieb_actual);
 			}
 		}
 
@@ -497,7 +497,7 @@ namespace EVDEVAN.Core.Security
 		{
 			get
 			{
-				return Module1.el ((SSPIWrapper*) sspieb_actual);
+				return SSPIWrapperCalls.BufferCount ((SSPIWrapper*) sspieb_actual);
 			}
 		}
 
@@ -531,7 +531,7 @@ namespace EVDEVAN.Core.Security
 		{
 			get
 			{
-				return Module1.ek ((SSPIWrapper*) sspieb_actual);
+				return SSPIWrapperCalls.TrailerSize ((SSPIWrapper*) sspieb_actual);
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace EVDEVAN.Core.Security
 
 		private void OnDispose()
 		{
-			LogTrace.Verbose(this, "SSPIEngineNegotiateBase Destructor entered - Disposed: {0}", (object)sspienb_disposed);
+			LogTrace.Verbose(this, "SSPIEngineNegotiateBase Destructor entered - Disposed: {0}", sspienb_disposed);
 			if (!sspienb_disposed)
 			{
 				GC.SuppressFinalize(this);
@@ -65,14 +65,14 @@ namespace EVDEVAN.Core.Security
 
 		protected unsafe void SSPIEngineQueryContextAttributes (uint ulAttribute, void *pBUffer)
 		{
-			Module1.eg ((SSPIWrapper*) Actual, ulAttribute, pBUffer);
+			SSPIWrapperCalls.QueryContextAttributes ((SSPIWrapper*) Actual, ulAttribute, pBUffer);
 		}
 
 		public virtual unsafe void DecryptMessage(_SecBufferDesc *pMessage)
 		{
 			// Passes zero for the sequence number and quality-of-protection arguments on every
 			// call.
-			Module1.ed ((SSPIWrapper*) Actual, pMessage, 0u, 0);
+			SSPIWrapperCalls.DecryptMessage ((SSPIWrapper*) Actual, pMessage, 0u, 0);
 		}
 
 		public unsafe void EncryptMessage(_SecBufferDesc *pMessage)

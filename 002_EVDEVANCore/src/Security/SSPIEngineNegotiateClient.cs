@@ -68,7 +68,7 @@ namespace EVDEVAN.Core.Security
 
 		private void OnDispose()
 		{
-			LogTrace.Verbose(this, "SSPIEngineNegotiateClient Destructor entered - Disposed: {0}", (object)sspiekc_disposed);
+			LogTrace.Verbose(this, "SSPIEngineNegotiateClient Destructor entered - Disposed: {0}", sspiekc_disposed);
 			// Each class level keeps its own disposed flag because the base levels track theirs
 			// separately.
 			if (!sspiekc_disposed)

@@ -60,14 +60,14 @@ namespace EVDEVAN.Core.Security
 
 		private void OnDispose()
 		{
-			LogTrace.Info(this, "Disposed: {0}", (object)sspieks_disposed);
+			LogTrace.Info(this, "Disposed: {0}", sspieks_disposed);
 			if (!sspieks_disposed)
 			{
 				// Sets the flag before the public Dispose call, which calls back into this method;
 				// without that order the recursion would never stop.
 				OnFinalize();
 				sspieks_disposed = true;
-				((SSPIEngineBase)this).Dispose();
+				this.Dispose();
 			}
 			LogTrace.Verbose(this, "Exiting");
 		}

@@ -240,7 +240,7 @@ namespace EVDEVAN.Core.Security.Crypto
             // The lookup helper returns a raw context pointer that X509Certificate wraps through
             // its IntPtr constructor.
             _CERT_CONTEXT *tmp =  FindCertificateInStoreByHashInternal(the_cert);
-            the_ptr = new IntPtr((void*)tmp);
+            the_ptr = new IntPtr(tmp);
             return new X509Certificate(the_ptr);
         } //end of FindCertificateByHash
 
@@ -257,7 +257,7 @@ namespace EVDEVAN.Core.Security.Crypto
         {
             IntPtr tmp;
 
-            tmp = new IntPtr((void *) FindCertificateInStoreByHashInternal(the_hash));
+            tmp = new IntPtr(FindCertificateInStoreByHashInternal(the_hash));
             return new X509Certificate(tmp);
         }
 
@@ -400,7 +400,7 @@ namespace EVDEVAN.Core.Security.Crypto
             IntPtr provider = new IntPtr(0);
             // Store provider 10 is CERT_STORE_PROV_SYSTEM_W, which opens a named system store such
             // as MY at the location chosen by the_flags.
-            IntPtr sys_store = new IntPtr((int)10);
+            IntPtr sys_store = new IntPtr(10);
 
             OpenStore(sys_store, the_encoding, provider, (UInt32)the_flags, the_container);
         } // end of OpenSystemStore
@@ -422,7 +422,7 @@ namespace EVDEVAN.Core.Security.Crypto
 			the_context = EnumCertificatesInStore((_CERT_CONTEXT *) 0);
 			while (the_context != null)
 			{
-                new_ptr = new IntPtr((void *) the_context);
+                new_ptr = new IntPtr(the_context);
 				// X509Certificate duplicates the context, so the collection stays usable after the
 				// next enumeration call frees the current context.
 				the_cert = new X509Certificate(new_ptr);

@@ -33,7 +33,7 @@ namespace EVDEVAN.Core.Security.Unmanaged
 	}
 
 	/// <summary>
-	/// The same block as seen by the native calls of Module1 and Native.
+	/// The same block as seen by the native calls of SSPIWrapperCalls and Native.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
 	public struct SSPIWrapper

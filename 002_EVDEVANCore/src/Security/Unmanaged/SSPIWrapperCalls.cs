@@ -1,15 +1,13 @@
 namespace EVDEVAN.Core.Security.Unmanaged
 {
 	/// <summary>
-	/// The engines' calls into SSPI on a context block, under the names the engines call them by:
-	/// fp deletes the security context, ej/ek/el/fv give the header size, trailer size, buffer
-	/// count and block size (SECPKG_ATTR_STREAM_SIZES, queried once), eg queries a context
-	/// attribute, ed decrypts a message, delete frees native memory. Each keeps the SSPI status
-	/// in the block.
+	/// The engines' calls into SSPI on a context block: the header size, trailer size, buffer
+	/// count and block size come from SECPKG_ATTR_STREAM_SIZES, queried once; delete frees native
+	/// memory. Each keeps the SSPI status in the block.
 	/// </summary>
-	public static unsafe class Module1
+	public static unsafe class SSPIWrapperCalls
 	{
-		public static void fp(SSPIWrapper* wrapper, _SecHandle* context)
+		public static void DeleteSecurityContext(SSPIWrapper* wrapper, _SecHandle* context)
 		{
 			wrapper->block.status = Secur32.DeleteSecurityContext(context);
 		}
@@ -26,32 +24,32 @@ namespace EVDEVAN.Core.Security.Unmanaged
 			return &wrapper->block;
 		}
 
-		public static uint ej(SSPIWrapper* wrapper)
+		public static uint HeaderSize(SSPIWrapper* wrapper)
 		{
 			return Sizes(wrapper)->header_size;
 		}
 
-		public static uint ek(SSPIWrapper* wrapper)
+		public static uint TrailerSize(SSPIWrapper* wrapper)
 		{
 			return Sizes(wrapper)->trailer_size;
 		}
 
-		public static uint el(SSPIWrapper* wrapper)
+		public static uint BufferCount(SSPIWrapper* wrapper)
 		{
 			return Sizes(wrapper)->buffer_count;
 		}
 
-		public static uint fv(SSPIWrapper* wrapper)
+		public static uint BlockSize(SSPIWrapper* wrapper)
 		{
 			return Sizes(wrapper)->block_size;
 		}
 
-		public static void eg(SSPIWrapper* wrapper, uint ulAttribute, void* pBuffer)
+		public static void QueryContextAttributes(SSPIWrapper* wrapper, uint ulAttribute, void* pBuffer)
 		{
 			wrapper->block.status = Secur32.QueryContextAttributesW(wrapper->block.context_handle, ulAttribute, pBuffer);
 		}
 
-		public static void ed(SSPIWrapper* wrapper, _SecBufferDesc* pMessage, uint sequence_number, int quality)
+		public static void DecryptMessage(SSPIWrapper* wrapper, _SecBufferDesc* pMessage, uint sequence_number, int quality)
 		{
 			uint qop = (uint)quality;
 			wrapper->block.status = Secur32.DecryptMessage(wrapper->block.context_handle, pMessage, sequence_number, &qop);
