@@ -42,12 +42,12 @@ namespace EVDEVAN.Protocol
 			int len = 0;
 
 			BuildOSICommon(TP0.OSICmd.Cc);
-			Put8((byte)0); // no base options
+			Put8(0); // no base options
 			// b1 starts at zero and is never set, so the extended options block is written only if
 			// b1 is given a nonzero value.
 			if(HasAdvancedPeer && b1 != 0)
 			{
-				Put8((byte)0x3f); // EAO
+				Put8(0x3f); // EAO
 				Put8((byte)(len+1));
 				Put8((byte)b1);
 			}
@@ -80,10 +80,10 @@ namespace EVDEVAN.Protocol
 			// never get the same local reference; the value is cut to 16 bits and wraps.
 			local = (UInt16)Interlocked.Increment(ref TP0.tp0_local);
 			PutU16(local);
-			Put8((byte)0); //Set the TPDU size
+			Put8(0); //Set the TPDU size
 			if (UseAdvancedOptions)
 			{
-				Put8((byte)0x3f); // EAO
+				Put8(0x3f); // EAO
 				if(callers_guid!=null)
 				{
 					EAOByte1 = TP0.EAObyte1Type.EAOB1Guid;
@@ -105,7 +105,7 @@ namespace EVDEVAN.Protocol
 				}
 				else // required for subsequent
 				{ 
-					Put8((byte)0);
+					Put8(0);
 				}
 				if(callers_guid!=null)
 				{
@@ -122,9 +122,9 @@ namespace EVDEVAN.Protocol
 					PutBytesWithLen8(client_license_type);
 				}
 			}
-			Put8((byte)0xc1); // Calling TSAP
+			Put8(0xc1); // Calling TSAP
 			PutBytesWithLen8(calling_tsap);
-			Put8((byte)0xc2); // Called TSAP
+			Put8(0xc2); // Called TSAP
 			PutBytesWithLen8(called_tsap);
 
 			osi_header_len = (byte)(this.ByteCount - 4 - 1);
@@ -147,10 +147,10 @@ namespace EVDEVAN.Protocol
 		public virtual void BuildDr(Exception ex)
 		{
 			BuildOSICommon(TP0.OSICmd.Dr);
-			Put8((byte)0xe0); // reason
+			Put8(0xe0); // reason
 			if(ex!=null)
 			{
-				Put8((byte)0x3c); // TISAP option
+				Put8(0x3c); // TISAP option
 				PutBytesWithLen8(ex.Message);
 				// Two is added for the option code and its length byte; for example, a message of
 				// 10 characters gives 12, and after adding 6 the total is 18.
@@ -170,7 +170,7 @@ namespace EVDEVAN.Protocol
 		public virtual void BuildDt()
 		{
 			BuildOSICommon(TP0.OSICmd.Dt, false);
-			Put8 ((byte)0x80); // EOT
+			Put8 (0x80); // EOT
 			osi_header_len = (byte)(this.ByteCount - 4 - 1);
 		}
 
@@ -197,7 +197,7 @@ namespace EVDEVAN.Protocol
 		public void BuildTP0Header()
 		{
 			Put8(TP0.tp0_header_version);
-			Put8((byte)0);
+			Put8(0);
 			// These three bytes hold the 16-bit frame length and the header length, which FixUp
 			// writes once the frame is complete.
 			Reserve(3);

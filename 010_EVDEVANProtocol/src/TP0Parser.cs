@@ -146,7 +146,7 @@ namespace EVDEVAN.Protocol
                     potential_return = null;
                     // This length is used as a counter of option bytes still to be read; every
                     // Process method counts it down through ConsumeHeader.
-                    this.osi_header_len = (byte)base.Get8();
+                    this.osi_header_len = base.Get8();
                     try {
                         switch ((TP0.OSICmd)base.Get8())
                         {

@@ -53,11 +53,11 @@ namespace EVDEVAN.Protocol.UTS
 			// Each station entry is the option code, a length of 1 and one space byte; the end
 			// marker closes the list.
 			Put8(DTPX.DTPX_To); // To date header opt.
-			Put8((byte)1);
-			Put8((byte)0x20);
+			Put8(1);
+			Put8(0x20);
 			Put8(DTPX.DTPX_From); // From date header opt.
-			Put8((byte)1);
-			Put8((byte)0x20);
+			Put8(1);
+			Put8(0x20);
 			Put8(DTPX.DTPX_EndX); // End of date header.
 		}
 
@@ -153,8 +153,8 @@ namespace EVDEVAN.Protocol.UTS
 				// The security packet follows the data header and its end marker in the same
 				// frame.
 				BuildDt();
-				Put8((byte)0xfa); // Security packet
-				Put8((byte)0x01);
+				Put8(0xfa); // Security packet
+				Put8(0x01);
 				Put8(ticket.TicketType);
 				// The length is written big-endian in two bytes, so the ticket must be shorter
 				// than 65536 bytes.

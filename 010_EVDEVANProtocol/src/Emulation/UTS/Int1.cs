@@ -448,8 +448,8 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 					}
 				}
 
-				this.PutHIC ((byte) Int1.HIC_ECI);
-				this.PutHIC ((byte) Int1.HIC_END);
+				this.PutHIC (Int1.HIC_ECI);
+				this.PutHIC (Int1.HIC_END);
 			}
 		}
 
@@ -467,7 +467,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 				{
 					if (i1_text_textl_count == 254)
 					{
-						this.PutHIC ((byte) Int1.HIC_TEXT);
+						this.PutHIC (Int1.HIC_TEXT);
 					}
 				}
 				i1_text_textl_count++;
@@ -481,11 +481,11 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 			// it. The check uses the remaining input, not the length of the current item.
 			if ((this.InputBytesToProcess > 254) && UsesTextL)
 			{
-				this.PutHIC ((byte) Int1.HIC_TEXTL);
+				this.PutHIC (Int1.HIC_TEXTL);
 			}
 			else
 			{
-				this.PutHIC ((byte) Int1.HIC_TEXT);
+				this.PutHIC (Int1.HIC_TEXT);
 			}
 		}
 

@@ -1138,7 +1138,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         public void MovePositionToInsertToClient()
         {
             byte[] n = {
-                UTSCodes.UTS_esc, 11, (byte) (32), (byte) (32), 15
+                UTSCodes.UTS_esc, 11, 32, 32, 15
             };
             CurrentRow = ZoneInsertRow;
             if (ZoneScrollDown)

@@ -7,7 +7,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         /// <summary>
         /// Start-of-entry byte, also sent as 30 in scroll and page output.
         /// </summary>
-        public const byte SOE = (byte) 30;
+        public const byte SOE = 30;
         public const byte UTS_rs = SOE;
         public const byte UTS_esc = EVDEVANMisc.ESC;
         public const byte UTS_sp = EVDEVANMisc.BLANK;
@@ -49,6 +49,6 @@ namespace EVDEVAN.Protocol.Emulation.UTS
         /// <summary>
         /// The DID value sent to deselect the current device.
         /// </summary>
-        public static readonly byte UTS_deselect_did = (byte) 0x72;
+        public static readonly byte UTS_deselect_did = 0x72;
     }
 }
