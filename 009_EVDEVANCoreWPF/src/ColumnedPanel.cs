@@ -53,7 +53,7 @@ namespace EVDEVAN.Core.WPF
     }
     [Browsable(true)]
     [Description("Indicates the containing grid to draw the lines in")]
-    [DefaultValue((string)null)]
+    [DefaultValue(null)]
     [Category("Columned Panel")]
     public Panel ContainingGrid
     {

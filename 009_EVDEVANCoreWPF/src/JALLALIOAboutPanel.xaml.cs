@@ -182,7 +182,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Copyright string 1 location")]
         public Point CopyrightInfo1Location
         {
@@ -206,7 +206,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Copyright string 1")]
         public String CopyrightInfo1String
         {
@@ -241,7 +241,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Copyright string 2 location")]
         public Point CopyrightInfo2Location
         {
@@ -262,7 +262,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Copyright string 2")]
         public String CopyrightInfo2String
         {
@@ -288,7 +288,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Copyright string 3 location")]
         public Point CopyrightInfo3Location
         {
@@ -309,7 +309,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Copyright string 3")]
         public String CopyrightInfo3String
         {
@@ -358,7 +358,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Version string 1 location")]
         public Point VersionInfo1Location
         {
@@ -379,7 +379,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Version string 1")]
         public String VersionInfo1String
         {
@@ -405,7 +405,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Version string 2 location")]
         public Point VersionInfo2Location
         {
@@ -426,7 +426,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Version string 2")]
         public String VersionInfo2String
         {
@@ -452,7 +452,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Version string 3 location")]
         public Point VersionInfo3Location
         {
@@ -473,7 +473,7 @@ namespace EVDEVAN.Core.WPF
 
         [Browsable(true)]
         [Category("AboutSplash")]
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         [Description("Version string 3")]
         public String VersionInfo3String
         {

@@ -353,7 +353,7 @@ namespace EVDEVAN.Core.WPF
             if (cb_ServerInstances.IsEnabled)
             {
                 if (cb_ServerInstances.SelectedValue != null)
-                    SelectedServerInstance = (string)cb_ServerInstances.SelectedValue.ToString();
+                    SelectedServerInstance = cb_ServerInstances.SelectedValue.ToString();
                 else
                     SelectedServerInstance = "";
             }

@@ -61,7 +61,7 @@ namespace EVDEVAN.Core.WPF
             "IgnoreCase",
             typeof(bool),
             typeof(ValidatorMatching),
-            new UIPropertyMetadata((bool)false, OnAttachedPropertyChanged));
+            new UIPropertyMetadata(false, OnAttachedPropertyChanged));
 
         #endregion
 

@@ -43,7 +43,7 @@ namespace EVDEVAN.Core.WPF
             "Max",
             typeof(long),
             typeof(ValidatorRangeInt64),
-            new UIPropertyMetadata((long)long.MaxValue, OnAttachedPropertyChanged));
+            new UIPropertyMetadata(long.MaxValue, OnAttachedPropertyChanged));
 
         /// <summary>
         /// <see cref="long"/> attached property.

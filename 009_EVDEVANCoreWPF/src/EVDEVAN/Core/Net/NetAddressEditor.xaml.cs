@@ -364,16 +364,12 @@ namespace EVDEVAN.Core.Net
         
         public static NetAddressEditor Deserialize(String the_xml)
         {
-            NetAddressEditor the_editor = new NetAddressEditor(NetAddressConfig.Deserialize(the_xml));
-
-            return (the_editor);
+            return new NetAddressEditor(NetAddressConfig.Deserialize(the_xml));
         }
 
         public static NetAddressEditor Deserialize(Stream repository_stream)
         {
-            NetAddressEditor the_editor = new NetAddressEditor(NetAddressConfig.Deserialize(repository_stream));
-
-            return (the_editor);
+            return new NetAddressEditor(NetAddressConfig.Deserialize(repository_stream));
         }
 
         private void gb_ResolvedModeChecked(object sender, RoutedEventArgs e)

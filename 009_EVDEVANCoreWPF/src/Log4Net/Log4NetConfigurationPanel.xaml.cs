@@ -118,11 +118,11 @@ namespace EVDEVAN.Core.WPF.Log4Net
       {
         // BindingItem must derive from PersistableSerialization<Log4NetConfiguration>, or this
         // cast throws.
-        return ((PersistableSerialization<Log4NetConfiguration>)BindingItem).IsModified;
+        return BindingItem.IsModified;
       }
       private set
       {
-        ((PersistableSerialization<Log4NetConfiguration>)BindingItem).IsModified = value;
+        BindingItem.IsModified = value;
       }
     }
     public bool IsSMTPServerEnabled

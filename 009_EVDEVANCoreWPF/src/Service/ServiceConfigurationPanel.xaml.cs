@@ -92,10 +92,10 @@ using System.Windows.Media.Animation;
         /// </summary>
         public bool IsBindingItemModified {
             get {
-                return ((PersistableSerialization<ServiceConfiguration>)this.BindingItem).IsModified;
+                return this.BindingItem.IsModified;
             }
             private set {
-                ((PersistableSerialization<ServiceConfiguration>)this.BindingItem).IsModified = value;
+                this.BindingItem.IsModified = value;
             }
         }
 
