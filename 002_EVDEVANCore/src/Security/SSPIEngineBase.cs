@@ -217,14 +217,14 @@ namespace EVDEVAN.Core.Security
 		}
 
 		[SpecialName]
-		protected virtual void raise_ChannelSetupStep([In] byte[] value0)
+		protected virtual void raise_ChannelSetupStep([In] byte[] data_for_peer)
 		{
 			// Copying the delegate to a local first keeps a concurrent unsubscribe from nulling it
 			// between the check and the call.
 			ChannelSetupStep_delegate eventDelegate = sspieb_channel_setup_step;
 			if (eventDelegate != null)
 			{
-				eventDelegate(value0);
+				eventDelegate(data_for_peer);
 			}
 		}
 
@@ -259,12 +259,12 @@ namespace EVDEVAN.Core.Security
 		}
 
 		[SpecialName]
-		protected virtual void raise_TextDecrypted([In] byte[] value0, object value1)
+		protected virtual void raise_TextDecrypted([In] byte[] decrypted_text, object status)
 		{
 			TextDecrypted_delegate eventDelegate = sspieb_text_decrypted;
 			if (eventDelegate != null)
 			{
-				eventDelegate(value0, value1);
+				eventDelegate(decrypted_text, status);
 			}
 		}
 
@@ -283,12 +283,12 @@ namespace EVDEVAN.Core.Security
 		}
 
 		[SpecialName]
-		protected virtual void raise_TextEncrypted([In] byte[] value0)
+		protected virtual void raise_TextEncrypted([In] byte[] encrypted_text)
 		{
 			TextEncrypted_delegate eventDelegate = sspieb_text_encrypted;
 			if (eventDelegate != null)
 			{
-				eventDelegate(value0);
+				eventDelegate(encrypted_text);
 			}
 		}
 
