@@ -8,7 +8,6 @@ namespace EVDEVAN.Core
 {
 	internal class AssemblyInfo
 	{
-		// Fields
 		private Assembly m_Assembly;
 		private string m_CompanyName;
 		private string m_CompanyPathName;
@@ -30,7 +29,6 @@ namespace EVDEVAN.Core
 			this.m_Assembly = assembly;
 		}
 
-		// Properties
 		public string CompanyName
 		{
 			get

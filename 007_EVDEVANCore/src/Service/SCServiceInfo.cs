@@ -15,7 +15,6 @@ namespace EVDEVAN.Core.Service
 		private ServiceType scsi_serivce_type;
 		private ServiceControllerStatus scsi_status;
 
-		// Properties
 		public string DisplayName
 		{
 			get { return this.scsi_display_name; }
@@ -36,7 +35,6 @@ namespace EVDEVAN.Core.Service
 			get { return this.scsi_status; }
 		}
 
-		// Constructors
 		internal SCServiceInfo(ServiceController serviceController)
 		{
 			this.scsi_display_name = serviceController.DisplayName;

@@ -21,7 +21,6 @@ namespace EVDEVAN.Core.Service
 	[ComVisible(true), ClassInterface(ClassInterfaceType.None), Guid("DE177E01-C449-4987-A1E0-C98567EB3047")]
 	public class SCUtility : ISCUtility, IDisposable
 	{
-		// Fields
 		public const string ClassGuid = "DE177E01-C449-4987-A1E0-C98567EB3047";
 		private const string AppIdGuid = "AD1C0896-F21B-42be-80E3-A31D0F031CEE";
 		public const string InterfaceGuid = "5C10AA8E-4A8F-464f-8882-2B95DA4A993E";
@@ -41,7 +40,6 @@ namespace EVDEVAN.Core.Service
 		private bool scu_has_new_password;
 		private SCApi.QUERY_SERVICE_CONFIG? scu_query_service_config = null;
 
-		// Properties
 		public string[] DependsOn
 		{
 			get
@@ -273,7 +271,6 @@ namespace EVDEVAN.Core.Service
 			}
 		}
 
-		// Methods
 		public SCUtility(string serviceName, string machineName)
 		{
 			this.scu_service_controller = new ServiceController(serviceName, machineName);
