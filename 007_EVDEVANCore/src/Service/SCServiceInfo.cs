@@ -12,7 +12,7 @@ namespace EVDEVAN.Core.Service
 		/// </summary>
 		private string scsi_display_name = null;
 		private string scsi_service_name = null;
-		private ServiceType scsi_serivce_type;
+		private ServiceType scsi_service_type;
 		private ServiceControllerStatus scsi_status;
 
 		public string DisplayName
@@ -27,7 +27,7 @@ namespace EVDEVAN.Core.Service
 
 		public ServiceType ServiceType
 		{
-			get { return this.scsi_serivce_type; }
+			get { return this.scsi_service_type; }
 		}
 
 		public ServiceControllerStatus Status
@@ -39,7 +39,7 @@ namespace EVDEVAN.Core.Service
 		{
 			this.scsi_display_name = serviceController.DisplayName;
 			this.scsi_service_name = serviceController.ServiceName;
-			this.scsi_serivce_type = serviceController.ServiceType;
+			this.scsi_service_type = serviceController.ServiceType;
 			this.scsi_status = serviceController.Status;
 		}
 	}
