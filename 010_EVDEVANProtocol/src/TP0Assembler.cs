@@ -47,7 +47,7 @@ namespace EVDEVAN.Protocol
 			// b1 is given a nonzero value.
 			if(HasAdvancedPeer && b1 != 0)
 			{
-				Put8(0x3f); // EAO
+				Put8((byte)TP0.OSIOpt.Extended_Advanced_Options); // EAO
 				Put8((byte)(len+1));
 				Put8((byte)b1);
 			}
@@ -83,7 +83,7 @@ namespace EVDEVAN.Protocol
 			Put8(0); //Set the TPDU size
 			if (UseAdvancedOptions)
 			{
-				Put8(0x3f); // EAO
+				Put8((byte)TP0.OSIOpt.Extended_Advanced_Options); // EAO
 				if(callers_guid!=null)
 				{
 					EAOByte1 = TP0.EAObyte1Type.EAOB1Guid;
@@ -122,9 +122,9 @@ namespace EVDEVAN.Protocol
 					PutBytesWithLen8(client_license_type);
 				}
 			}
-			Put8(0xc1); // Calling TSAP
+			Put8((byte)TP0.OSIOpt.CallingTSAP);
 			PutBytesWithLen8(calling_tsap);
-			Put8(0xc2); // Called TSAP
+			Put8((byte)TP0.OSIOpt.CalledTSAP);
 			PutBytesWithLen8(called_tsap);
 
 			osi_header_len = (byte)(this.ByteCount - 4 - 1);
@@ -150,7 +150,7 @@ namespace EVDEVAN.Protocol
 			Put8(0xe0); // reason
 			if(ex!=null)
 			{
-				Put8(0x3c); // TISAP option
+				Put8((byte)TP0.OSIOpt.Extended_Disconnect_Reason);
 				PutBytesWithLen8(ex.Message);
 				// Two is added for the option code and its length byte; for example, a message of
 				// 10 characters gives 12, and after adding 6 the total is 18.
