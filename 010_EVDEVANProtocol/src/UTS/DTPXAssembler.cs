@@ -54,10 +54,10 @@ namespace EVDEVAN.Protocol.UTS
 			// marker closes the list.
 			Put8(DTPX.DTPX_To); // To date header opt.
 			Put8(1);
-			Put8(0x20);
+			Put8(UTSCodes.UTS_sp);
 			Put8(DTPX.DTPX_From); // From date header opt.
 			Put8(1);
-			Put8(0x20);
+			Put8(UTSCodes.UTS_sp);
 			Put8(DTPX.DTPX_EndX); // End of date header.
 		}
 
