@@ -608,7 +608,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 					switch (c)
 					{
 						case 0x0A:	// UTS newline!!! = variable record delimit = LF = 0x0A
-						case 0x0D:	// UTS return key = new message = CR = 0x0D
+						case UTSCodes.UTS_cr:	// UTS return key = new message
 							if (InputMode != DeviceDefs.DZP_IM_Type.DZP_IM_msg2)
 							{
 								IncCurrentCol ();
@@ -651,7 +651,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 								}
 							}
 							break;
-						case 0x19:   // EM
+						case UTSCodes.UTS_em:
 							if (this.InputMode == DeviceDefs.DZP_IM_Type.DZP_IM_nze)
 							{
 								store_in_apdu = true;
@@ -674,7 +674,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 							}
 							this.ProcessEm (store_in_apdu);
 							break;
-						case 0x1B:  // ESC
+						case UTSCodes.UTS_esc:
 							this.ProcessEsc ();
 							break;
 						case 0x09:
@@ -697,10 +697,10 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 								{
 									this.PutTextTextLHIC ();
 								}
-								this.Put8 (0x20);   // Change HT to space
+								this.Put8 (UTSCodes.UTS_sp);   // Change HT to space
 							}
 							break;
-						case 0x1E:   // RS
+						case UTSCodes.UTS_rs:
 							IncCurrentCol ();
 							if (InputMode == DeviceDefs.DZP_IM_Type.DZP_IM_nze)
 							{
@@ -711,7 +711,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
 								PutHIC (Int1.HIC_SOE);
 							}
 							break;
-						case 0x1F:	// US
+						case UTSCodes.UTS_us:
 							if (this.InputMode == DeviceDefs.DZP_IM_Type.DZP_IM_nze)
 							{
 								store_in_apdu = true;

@@ -191,7 +191,7 @@ namespace EVDEVAN.Protocol.Emulation.UTS
                         ProcessFASec();
                         LogTrace.Trace(this, "Exited - Left/RML: {0}/{1}", deque.QueueBytesToProcess, remaining_message_length);
                         return null;
-                    case 130:
+                    case U1Codes.HIC_DATA_XFER:
                         GetHIC();
                         break;
                     default:
