@@ -319,7 +319,7 @@ namespace EVDEVAN.Licensing.Consumer
 		/// </summary>
 		public override void RemoveAt(int index)
 		{
-			License the_license = (License)this[index];
+			License the_license = this[index];
 			the_license.UsageChanged -= new License.UsageChangedHandler(this.OnLicenseUsageChanged);
 			// remove associated tokens, if any
 			RemoveAssociatedToken(the_license);

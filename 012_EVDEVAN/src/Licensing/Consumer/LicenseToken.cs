@@ -155,7 +155,7 @@ namespace EVDEVAN.Licensing.Consumer
         public new LicenseToken this[int index] 
         {
             get{ return (LicenseToken)base[index];}
-            set{ base[index] = (LicenseToken)value;}
+            set{ base[index] = value;}
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace EVDEVAN.Licensing.Consumer
 			{
 				for(index = 0; index < Count; index++)
 				{
-					LicenseToken token = (LicenseToken)this[index];
+					LicenseToken token = this[index];
 
 					// Serial comparison is ordinal and case-sensitive. An empty guid matches any
 					// leasor, so the first token with that serial is returned.
