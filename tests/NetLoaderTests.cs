@@ -17,7 +17,7 @@ namespace EVDEVAN.Tests
         {
             // an error turns the debug display on, and with it a message box for the next error
             Private.Set(form, "guil_display_debug", false);
-            return Private.Get<ToolStripStatusLabel>(form, "toolStripStatusLabel1").Text;
+            return Private.Get<ToolStripStatusLabel>(form, "lbl_Status").Text;
         }
 
         [Fact]

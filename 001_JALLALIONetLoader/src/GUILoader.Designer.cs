@@ -33,8 +33,8 @@ namespace JALLALIO.NetLoader {
 			this.lbl_ContactGeneralInfo = new System.Windows.Forms.Label();
 			this.tb_BaseUri = new System.Windows.Forms.TextBox();
 			this.tb_LocalCodePath = new System.Windows.Forms.TextBox();
-			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
-			this.toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel();
+			this.ss_Status = new System.Windows.Forms.StatusStrip();
+			this.lbl_Status = new System.Windows.Forms.ToolStripStatusLabel();
 			this.lbl_ContactEmail = new System.Windows.Forms.Label();
 			this.lbl_ContactPhone = new System.Windows.Forms.Label();
 			this.lbl_ApplicationUri = new System.Windows.Forms.Label();
@@ -52,7 +52,7 @@ namespace JALLALIO.NetLoader {
 			this.lbl_ReceivedXML = new System.Windows.Forms.Label();
 			this.btn_ShowError = new System.Windows.Forms.Button();
 			this.tb_FootPrints = new System.Windows.Forms.TextBox();
-			this.statusStrip1.SuspendLayout();
+			this.ss_Status.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// lbl_BaseUri
@@ -136,22 +136,22 @@ namespace JALLALIO.NetLoader {
 			this.tb_LocalCodePath.Visible = false;
 			this.tb_LocalCodePath.WordWrap = false;
 			// 
-			// statusStrip1
+			// ss_Status
 			// 
-			this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripStatusLabel1});
-			this.statusStrip1.Location = new System.Drawing.Point(0, 540);
-			this.statusStrip1.Name = "statusStrip1";
-			this.statusStrip1.Size = new System.Drawing.Size(782, 22);
-			this.statusStrip1.TabIndex = 13;
-			this.statusStrip1.Text = "statusStrip1";
+			this.ss_Status.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.lbl_Status});
+			this.ss_Status.Location = new System.Drawing.Point(0, 540);
+			this.ss_Status.Name = "ss_Status";
+			this.ss_Status.Size = new System.Drawing.Size(782, 22);
+			this.ss_Status.TabIndex = 13;
+			this.ss_Status.Text = "statusStrip1";
 			// 
-			// toolStripStatusLabel1
+			// lbl_Status
 			// 
-			this.toolStripStatusLabel1.BackColor = System.Drawing.SystemColors.Control;
-			this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
-			this.toolStripStatusLabel1.Size = new System.Drawing.Size(151, 17);
-			this.toolStripStatusLabel1.Text = "Checking configuration file";
+			this.lbl_Status.BackColor = System.Drawing.SystemColors.Control;
+			this.lbl_Status.Name = "lbl_Status";
+			this.lbl_Status.Size = new System.Drawing.Size(151, 17);
+			this.lbl_Status.Text = "Checking configuration file";
 			// 
 			// lbl_ContactEmail
 			// 
@@ -401,7 +401,7 @@ namespace JALLALIO.NetLoader {
 			this.Controls.Add(this.lbl_ApplicationUri);
 			this.Controls.Add(this.lbl_ContactPhone);
 			this.Controls.Add(this.lbl_ContactEmail);
-			this.Controls.Add(this.statusStrip1);
+			this.Controls.Add(this.ss_Status);
 			this.Controls.Add(this.tb_ApplicationName);
 			this.Controls.Add(this.tb_LocalCodePath);
 			this.Controls.Add(this.tb_BaseUri);
@@ -415,8 +415,8 @@ namespace JALLALIO.NetLoader {
 			this.Name = "GUILoader";
 			this.Text = "JALLALIO Application Deployment System";
 			this.Load += new System.EventHandler(this.GUILoader_Load);
-			this.statusStrip1.ResumeLayout(false);
-			this.statusStrip1.PerformLayout();
+			this.ss_Status.ResumeLayout(false);
+			this.ss_Status.PerformLayout();
 			this.ResumeLayout(false);
 			this.PerformLayout();
 
@@ -430,8 +430,8 @@ namespace JALLALIO.NetLoader {
         private System.Windows.Forms.Label lbl_ContactGeneralInfo;
         private System.Windows.Forms.TextBox tb_BaseUri;
         private System.Windows.Forms.TextBox tb_LocalCodePath;
-        private System.Windows.Forms.StatusStrip statusStrip1;
-        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel1;
+        private System.Windows.Forms.StatusStrip ss_Status;
+        private System.Windows.Forms.ToolStripStatusLabel lbl_Status;
         private System.Windows.Forms.Label lbl_ContactEmail;
         private System.Windows.Forms.Label lbl_ContactPhone;
         private System.Windows.Forms.Label lbl_ApplicationUri;

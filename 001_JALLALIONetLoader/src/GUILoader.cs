@@ -503,19 +503,19 @@ namespace JALLALIO.NetLoader {
 
 		private void SetErrorMessage(string message, System.Exception ex) {
 			//http://www.codeguru.com/csharp/csharp/cs_controls/statusbar/article.php/c8265/Give-Your-StatusBar-Some-Color.htm
-			this.toolStripStatusLabel1.BackColor =
+			this.lbl_Status.BackColor =
 				System.Drawing.SystemColors.Highlight;
-			this.toolStripStatusLabel1.ForeColor =
+			this.lbl_Status.ForeColor =
 				System.Drawing.SystemColors.HighlightText;
 
 			if(ex == null) {
-				toolStripStatusLabel1.Text = message;
+				lbl_Status.Text = message;
 			} else {
 				guil_last_exception = ex;
-				toolStripStatusLabel1.Text = message + " - Click Error button for more info";
+				lbl_Status.Text = message + " - Click Error button for more info";
 				this.btn_ShowError.Visible = true;
 			}
-			this.toolStripStatusLabel1.Invalidate();
+			this.lbl_Status.Invalidate();
 			this.Refresh();
 
 			if(guil_display_debug &&
@@ -552,12 +552,12 @@ namespace JALLALIO.NetLoader {
 
 		private void SetInformationMessage(string message){
 			//http://www.codeguru.com/csharp/csharp/cs_controls/statusbar/article.php/c8265/Give-Your-StatusBar-Some-Color.htm
-			this.toolStripStatusLabel1.BackColor =
+			this.lbl_Status.BackColor =
 				System.Drawing.SystemColors.Info;
-			this.toolStripStatusLabel1.ForeColor =
+			this.lbl_Status.ForeColor =
 				System.Drawing.SystemColors.InfoText;
-			toolStripStatusLabel1.Text = message;
-			this.toolStripStatusLabel1.Invalidate();
+			lbl_Status.Text = message;
+			this.lbl_Status.Invalidate();
 			this.Refresh();
 		}
 
