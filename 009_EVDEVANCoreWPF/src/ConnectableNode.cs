@@ -91,9 +91,9 @@ namespace EVDEVAN.Core.WPF
 
 		// -------------------------------------------- Dependency Properties --------------------------------------------
 		public static readonly DependencyProperty ProvideConnectorsProperty = DependencyProperty.Register("ProvideConnectors", typeof(Connectors), typeof(ConnectableNode), new FrameworkPropertyMetadata(Connectors.GrabDrop, FrameworkPropertyMetadataOptions.AffectsRender, OnProvideConnectorsChanged));
-		private static readonly Point Point00 = new Point(0.0, 0.0);
+		private static readonly Point Origin = new Point(0.0, 0.0);
 
-	    private static readonly DependencyPropertyKey RelativeLocationKey = DependencyProperty.RegisterReadOnly("RelativeLocation", typeof(Point), typeof(ConnectableNode), new FrameworkPropertyMetadata(Point00, FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsParentArrange));
+	    private static readonly DependencyPropertyKey RelativeLocationKey = DependencyProperty.RegisterReadOnly("RelativeLocation", typeof(Point), typeof(ConnectableNode), new FrameworkPropertyMetadata(Origin, FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsParentArrange));
 		public static readonly DependencyProperty ShowConnectionLineProperty = DependencyProperty.Register("ShowConnectionLine", typeof(bool), typeof(ConnectableNode), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, OnShowConnectionLineChanged));
 	    public static readonly DependencyProperty RelativeLocationProperty = RelativeLocationKey.DependencyProperty;
 		private Size cn_previous_size = new Size(0, 0);
@@ -361,7 +361,7 @@ namespace EVDEVAN.Core.WPF
 			{
 				// Runs after every layout pass. It stores this node's origin relative to the
 				// drawing surface, which in turn drives the line bindings.
-				SetValue(RelativeLocationKey, TranslatePoint(Point00, DrawingSurface));
+				SetValue(RelativeLocationKey, TranslatePoint(Origin, DrawingSurface));
 				FirePropertyChangedEvent("RelativeLocation");
 			}
 		}

@@ -57,7 +57,7 @@ namespace EVDEVAN.Core.WPF
         /// <summary>
         /// Sentinel meaning "location not set". It is only compared against in design mode.
         /// </summary>
-        private static readonly Point Point0 = new Point(0, 0);
+        private static readonly Point Origin = new Point(0, 0);
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -192,7 +192,7 @@ namespace EVDEVAN.Core.WPF
                 // offset so the sample texts do not overlap. A location set exactly to (0,0) is
                 // also swapped, but only in the designer.
                 if (DesignerProperties.GetIsInDesignMode(this) &&
-                    kab_copyright_1_location == Point0)
+                    kab_copyright_1_location == Origin)
                     return new Point(210, 110);
 
                 return kab_copyright_1_location;
@@ -248,7 +248,7 @@ namespace EVDEVAN.Core.WPF
             get
             {
                 if (DesignerProperties.GetIsInDesignMode(this) &&
-                    kab_copyright_2_location == Point0)
+                    kab_copyright_2_location == Origin)
                     return new Point(230, 130);
 
                 return kab_copyright_2_location;
@@ -295,7 +295,7 @@ namespace EVDEVAN.Core.WPF
             get 
             {
                 if (DesignerProperties.GetIsInDesignMode(this) &&
-                    kab_copyright_3_location == Point0)
+                    kab_copyright_3_location == Origin)
                     return new Point(250, 150);
 
                 return kab_copyright_3_location;
@@ -365,7 +365,7 @@ namespace EVDEVAN.Core.WPF
             get 
             {
                 if (DesignerProperties.GetIsInDesignMode(this) &&
-                    kab_version_1_location == Point0)
+                    kab_version_1_location == Origin)
                     return new Point(10, 10);
 
                 return kab_version_1_location;
@@ -412,7 +412,7 @@ namespace EVDEVAN.Core.WPF
             get 
             {
                 if (DesignerProperties.GetIsInDesignMode(this) &&
-                    kab_version_2_location == Point0)
+                    kab_version_2_location == Origin)
                     return new Point(30, 30);
 
                 return kab_version_2_location;
@@ -459,7 +459,7 @@ namespace EVDEVAN.Core.WPF
             get 
             {
                 if (DesignerProperties.GetIsInDesignMode(this) &&
-                    kab_version_3_location == Point0)
+                    kab_version_3_location == Origin)
                     return new Point(50, 50);
 
                 return kab_version_3_location;

@@ -23,7 +23,7 @@ namespace EVDEVAN.Core.WPF.Log4Net
 
     // Private
     private PartialWindowHelper l4ncp_partial_helper = null;
-    private EnvironmentHelper l4ncp_enviornment_helper = null;
+    private EnvironmentHelper l4ncp_environment_helper = null;
     private Log4NetConfiguration l4ncp_configuration_item = null;
     private Log4NetLevelInfoCollection l4ncp_level_info = null;
     private SaveFileDialog l4ncp_file_save_dialog = null;
@@ -347,7 +347,7 @@ namespace EVDEVAN.Core.WPF.Log4Net
         FileSave.Title = "Select the folder and filename for the Audit files";
         if (string.IsNullOrEmpty(AuditFilePath))
         {
-          FileSave.FileName = l4ncp_enviornment_helper.CommonProductDataPath + Path.DirectorySeparatorChar + "Audit.log";
+          FileSave.FileName = l4ncp_environment_helper.CommonProductDataPath + Path.DirectorySeparatorChar + "Audit.log";
         }
         else
         {
@@ -373,7 +373,7 @@ namespace EVDEVAN.Core.WPF.Log4Net
         FileSave.Title = "Select the folder and filename for the Diagnostic Trace files";
         if (string.IsNullOrEmpty(TraceFilePath))
         {
-          FileSave.FileName = l4ncp_enviornment_helper.CommonProductDataPath + Path.DirectorySeparatorChar + "Trace.log";
+          FileSave.FileName = l4ncp_environment_helper.CommonProductDataPath + Path.DirectorySeparatorChar + "Trace.log";
         }
         else
         {
@@ -442,7 +442,7 @@ namespace EVDEVAN.Core.WPF.Log4Net
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
       l4ncp_partial_helper = new PartialWindowHelper(this);
-      l4ncp_enviornment_helper = new EnvironmentHelper();
+      l4ncp_environment_helper = new EnvironmentHelper();
       // At design time a placeholder with Audit, SMTP and Trace sections gives the bindings
       // something to read.
       if (Helpers.IsInDesignMode(this) && (l4ncp_configuration_item == null))

@@ -24,7 +24,7 @@ using System.Windows.Media.Animation;
 
         private PartialWindowHelper     scp_partial_helper;
         
-        private EnvironmentHelper       scp_enviornment_helper;
+        private EnvironmentHelper       scp_environment_helper;
         private ServiceConfiguration    scp_configuration_item;
         private ValidationAggregator    scp_credentials_aggregator;
         private ValidationAggregator    scp_save_aggregator;
@@ -39,7 +39,7 @@ using System.Windows.Media.Animation;
         /// Only the ServicePassword setter sets this, and only a successful apply in
         /// CmdPropertiesExecuted clears it. Apply stays disabled while it is false.
         /// </summary>
-        private bool                    scp_credentals_changed;
+        private bool                    scp_credentials_changed;
 
         /// <summary>
         /// These timestamps throttle the status queries in the CanExecute handlers. MinValue lets
@@ -167,14 +167,14 @@ using System.Windows.Media.Animation;
             set {
                 if ( this.scp_service_password != value) {
                     this.scp_service_password = value;
-                    this.scp_credentals_changed = true;
+                    this.scp_credentials_changed = true;
                     this.ValidatePasswords();
                 }
             }
         }
 
         /// <summary>
-        /// This is a plain store. It does not set scp_credentals_changed, so editing only the
+        /// This is a plain store. It does not set scp_credentials_changed, so editing only the
         /// confirm box never enables Apply by itself.
         /// </summary>
         public string ServicePasswordConfirm {
@@ -305,7 +305,7 @@ using System.Windows.Media.Animation;
 
             // Apply needs a bound item, changed credentials and valid credential fields. With a
             // built-in account the boxes are disabled, so the passwords are not compared.
-            if ( this.scp_commanding_is_ready && this.scp_credentals_changed && this.scp_credentials_aggregator.AggregateBoolean) {
+            if ( this.scp_commanding_is_ready && this.scp_credentials_changed && this.scp_credentials_aggregator.AggregateBoolean) {
                 if ( this.tb_Password.IsEnabled == false) {
                     e.CanExecute = true;
                 }
@@ -385,7 +385,7 @@ using System.Windows.Media.Animation;
 
             // This is cleared only after a successful commit. After any failure Apply stays
             // enabled for a retry.
-            this.scp_credentals_changed = false;
+            this.scp_credentials_changed = false;
             e.Handled = true;
             return;
         }
@@ -487,7 +487,7 @@ using System.Windows.Media.Animation;
             // The helpers are created here, not in the constructor, so PartialHelper is null
             // before Loaded.
             this.scp_partial_helper = new PartialWindowHelper( this);
-            this.scp_enviornment_helper = new EnvironmentHelper();
+            this.scp_environment_helper = new EnvironmentHelper();
 
             // At design time a placeholder configuration gives the bindings something to read.
             if ( Helpers.IsInDesignMode( this) == true) {
