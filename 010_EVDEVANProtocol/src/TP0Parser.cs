@@ -19,9 +19,9 @@ namespace EVDEVAN.Protocol
         private byte osi_header_len;
 
         private bool tp0_peer_sent_advanced_flag;
-        private bool tp0_gaberiel;
+        private bool tp0_gabriel;
         private bool tp0_SPSO;
-        private string tp0_security_prinicpal;
+        private string tp0_security_principal;
         protected string called_station;
         protected string calling_station;
         protected string peer_error_message;
@@ -312,7 +312,7 @@ namespace EVDEVAN.Protocol
                         if ((spso & TP0.ESPOByte1Type.ESPSOB1Security_Principal) != 0)
                         {
                             int name_len = base.Get8(); // byte1 security pr len
-                            tp0_security_prinicpal = base.GetString(name_len);
+                            tp0_security_principal = base.GetString(name_len);
                             len -= (byte)(name_len + 1);
                         }
                         base.Skip(len);
